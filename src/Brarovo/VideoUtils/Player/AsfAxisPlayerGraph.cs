@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using log4net;
 using Brarovo.VideoUtils.DirectShow;
 using Brarovo.VideoUtils.Protocol;
-using Brarovo.VideoUtils.Protocol.Devices;
 using VideoUtils.Properties;
 
 namespace Brarovo.VideoUtils.Player

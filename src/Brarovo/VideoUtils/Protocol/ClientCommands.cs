@@ -3,8 +3,6 @@ using log4net;
 using System.Xml.Serialization;
 using System.Text;
 using Brarovo.VideoUtils.Settings;
-using Brarovo.VideoUtils.Drivers;
-using Brarovo.VideoUtils.Drivers.AbstractClient;
 
 namespace Brarovo.VideoUtils.Protocol
 {

@@ -1,10 +1,8 @@
-using Brarovo.VideoUtils.Drivers;
 using Brarovo.VideoUtils.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using VideoUtils.Helpers;
 
 namespace Brarovo.VideoUtils.Protocol
 {

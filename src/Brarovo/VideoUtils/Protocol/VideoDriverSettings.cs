@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Brarovo.VideoUtils.Protocol.Data;
 using Brarovo.VideoUtils.Protocol.Utility;
 
 namespace Brarovo.VideoUtils.Protocol
