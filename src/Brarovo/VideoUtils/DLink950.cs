@@ -7,6 +7,7 @@ using System.Drawing;
 using System.IO;
 using System.Security.Cryptography;
 using Brarovo.Framework.Common;
+using Brarovo.VideoUtils.Install;
 using Brarovo.VideoUtils.Protocol;
 using log4net;
 using System.Net;
@@ -53,7 +54,7 @@ namespace Brarovo.VideoUtils
         public void CreateAx(Control parent, IPCameraSettings config)
         {
             // check wisport registration.
-            if (Type.GetTypeFromCLSID(new Guid("EFFDEEEC-F9E1-4461-91D2-DAEB8CC595F1")) == null)
+            if (!InstallHelper.IsExistCLSID("CLSID\\{EFFDEEEC-F9E1-4461-91D2-DAEB8CC595F1}"))
             {
                 throw new Exception(global::VideoUtils.Properties.Resources.DLink950UnregisteredComponentCSViewer);
             }
