@@ -43,7 +43,7 @@ namespace Brarovo.VideoUtils
 
         /// <summary>
         /// Connects to the camera and records into path\fileName.avi (a new Guid name when fileName
-        /// is empty). The file is created, and NewFileEvent raised, when the first frame comes.
+        /// is empty). The file is created, and NewFileEvent raised, when its first frame comes.
         /// </summary>
         public string StartSaveFile(string path, string fileName)
         {
@@ -53,6 +53,12 @@ namespace Brarovo.VideoUtils
             }
             lock (lockFile)
             {
+                // A new file while recording closes the current one.
+                if (writer != null)
+                {
+                    writer.Close();
+                    writer = null;
+                }
                 savingFile = Path.Combine(path, Path.ChangeExtension(string.IsNullOrEmpty(fileName) ? Guid.NewGuid().ToString() : fileName, "avi"));
             }
             Log.Info("StartSaveFile " + savingFile);

@@ -122,8 +122,8 @@ namespace Brarovo.VideoUtils
                 if (!stopping)
                 {
                     Log.Error("Stream lost " + uri.Authority, ex);
-                    RaiseError(global::VideoUtils.Properties.Resources.IPStreamCameraNoConnectionWithCamera);
                 }
+                RaiseError(global::VideoUtils.Properties.Resources.IPStreamCameraNoConnectionWithCamera);
             }
         }
 
@@ -206,9 +206,15 @@ namespace Brarovo.VideoUtils
             }
         }
 
+        /// <summary>
+        /// Errors after Stop (an aborted request) are not raised.
+        /// </summary>
         private void RaiseError(string message)
         {
-            CameraError?.Invoke(this, new CameraErrorEventArgs(message, true));
+            if (!stopping)
+            {
+                CameraError?.Invoke(this, new CameraErrorEventArgs(message, true));
+            }
         }
     }
 }
