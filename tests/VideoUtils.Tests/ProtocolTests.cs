@@ -32,6 +32,7 @@ namespace VideoUtils.Tests
             Assert.Null(VideoDriverType.Parse("Axis 999"));
             Assert.Equal(VideoDriverType.DLinkCSViewCameraDriver, VideoDriverType.GetFirstDriverName("D-Link DCS-950"));
             Assert.Equal("Axis 999", VideoDriverType.GetFirstDriverName("Axis 999"));
+            Assert.Equal(VideoDriverType.StreamCameraDriver, VideoDriverType.GetFirstDriverName("TRENDnet TV-IP110"));
 
             Assert.Same(VideoStreamType.StreamH264, VideoStreamType.Parse(VideoStreamType.H264));
             Assert.Equal("Unknown: 9", VideoStreamType.Parse(9).ToString());

@@ -302,6 +302,7 @@ namespace Brarovo.VideoUtils
                         DLink_DCS2130, 
                         DLink_DCS910, 
                         DLink_DCS950, 
+                        TRENDNET_TV110_MJpeg,
                         MJpeg_Camera
                     };
             }
