@@ -1,0 +1,72 @@
+using System;
+using System.Resources;
+using System.Windows.Forms;
+using Brarovo.VideoUtils;
+using Brarovo.VideoUtils.Protocol;
+using Xunit;
+
+namespace VideoUtils.Tests
+{
+    /// <summary>
+    /// The D-Link drivers on a machine without their ActiveX controls (jobs 18 and 19).
+    /// </summary>
+    public class DLinkTests
+    {
+        private static string Text(string name)
+        {
+            return new ResourceManager("VideoUtils.Properties.Resources", typeof(DLink2121).Assembly).GetString(name);
+        }
+
+        private static IPCameraSettings Settings(VideoDriverType model, CameraFixture camera)
+        {
+            return new IPCameraSettings
+            {
+                Id = Guid.NewGuid().ToString(),
+                DriverName = VideoDriverType.GetFirstDriverName(model.ModelName),
+                ModelName = model.ModelName,
+                CameraIP = camera.CameraIP,
+                Login = camera.Login,
+                Password = camera.Password
+            };
+        }
+
+        [Fact]
+        public void DLink2121CreateViewInstallsFromCameraOnceThenReportsUnregistered()
+        {
+            using (var camera = new CameraFixture())
+            using (var parent = new Form())
+            {
+                var config = Settings(VideoDriverType.DLink_DCS2121, camera);
+                var driver = IPCameraFactory.Create(config.DriverName, config.ModelName);
+                Assert.IsType<DLink2121>(driver);
+
+                var ex = Assert.Throws<Exception>(() => driver.CreateView(parent, config));
+                Assert.Equal(Text("DLink2121UnregisteredComponentDcsCliCtrl"), ex.Message);
+                Assert.Equal(1, camera.CountLines("GET /dcsclictrl.cab"));
+                Assert.Empty(parent.Controls);
+
+                // A failed install is remembered: the next view does not fetch the cab again.
+                ex = Assert.Throws<Exception>(() => driver.CreateView(parent, config));
+                Assert.Equal(Text("DLink2121UnregisteredComponentDcsCliCtrl"), ex.Message);
+                Assert.Equal(1, camera.CountLines("GET /dcsclictrl.cab"));
+            }
+        }
+
+        [Fact]
+        public void DLink950CreateViewWithoutViewerReportsUnregisteredBeforeLogin()
+        {
+            using (var camera = new CameraFixture())
+            using (var parent = new Form())
+            {
+                var config = Settings(VideoDriverType.DLink_DCS950, camera);
+                var driver = IPCameraFactory.Create(VideoDriverType.DLinkDcsCliCtrlCameraDriver, config.ModelName);
+                Assert.IsType<DLink950>(driver);
+
+                var ex = Assert.Throws<Exception>(() => driver.CreateView(parent, config));
+                Assert.Equal(Text("DLink950UnregisteredComponentCSViewer"), ex.Message);
+                Assert.Empty(parent.Controls);
+                Assert.Equal(0, camera.CountLines("POST "));
+            }
+        }
+    }
+}
