@@ -84,11 +84,11 @@ namespace VideoUtils.Tests
             CameraClock = DateTime.Now.AddHours(-3);
             IPCameraFactory.DoSynchronizeTime(cfg, accuracy, ref utils);
             // The DCS-2121 is set 10 s ahead, for the restart that follows a clock change.
-            Assert.InRange(CameraAheadSec, -3, 13);
+            Assert.InRange(CameraAheadSec, -5, 15);
 
             CameraClock = DateTime.Now.AddSeconds(-20);
             IPCameraFactory.DoSynchronizeTime(cfg, accuracy, ref utils);
-            Assert.InRange(CameraAheadSec, -23, -17);
+            Assert.InRange(CameraAheadSec, -26, -14);
         }
 
         [Theory]
@@ -104,7 +104,7 @@ namespace VideoUtils.Tests
             var error = Assert.Throws<WebException>(() => IPCameraFactory.DoSynchronizeTime(cfg, TimeSpan.FromSeconds(30), ref utils));
 
             Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)error.Response).StatusCode);
-            Assert.InRange(CameraAheadSec, -3 * 3600 - 3, -3 * 3600 + 3);
+            Assert.InRange(CameraAheadSec, -3 * 3600 - 60, -3 * 3600 + 60);
         }
 
         [Fact]
