@@ -37,7 +37,12 @@ namespace AxAXISMEDIACONTROLLib
                 var handler = OnError;
                 if (handler != null)
                 {
-                    handler(this, new _IAxisMediaControlEvents_OnErrorEvent("Can't play " + media));
+                    // Named without the credentials an address may carry.
+                    Uri uri;
+                    var name = Uri.TryCreate(media, UriKind.Absolute, out uri) && uri.UserInfo.Length > 0
+                        ? media.Replace(uri.UserInfo + "@", string.Empty)
+                        : media;
+                    handler(this, new _IAxisMediaControlEvents_OnErrorEvent("Can't play " + name));
                 }
             });
         }
@@ -161,9 +166,11 @@ namespace AxAXISMEDIACONTROLLib
             {
                 location = new UriBuilder(uri) { UserName = MediaUsername, Password = MediaPassword }.Uri.ToString();
             }
+            // The credentials are only those given, never a desktop keyring's, whose lookup blocks
+            // without a session bus when the camera refuses them.
             var options = recordFile == null
-                ? new string[0]
-                : new[] { ":sout=#duplicate{dst=display,dst=std{access=file,mux=avi,dst='" + recordFile + "'}}" };
+                ? new[] { ":keystore=memory" }
+                : new[] { ":keystore=memory", ":sout=#duplicate{dst=display,dst=std{access=file,mux=avi,dst='" + recordFile + "'}}" };
             if (!player.Open(location, options))
             {
                 return;

@@ -12,6 +12,12 @@ namespace AxAXVLC
 {
     public class AxVLCPlugin2 : Control, ISupportInitialize
     {
+        /// <summary>
+        /// Credentials come only from the address, never from a desktop keyring, whose lookup
+        /// blocks without a session bus when a camera refuses them.
+        /// </summary>
+        internal const string NoKeyring = ":keystore=memory";
+
         private readonly VlcPlayer player = new VlcPlayer();
 
         public AxVLCPlugin2()
@@ -101,7 +107,7 @@ namespace AxAXVLC
             items.Add(mrl);
             if (items.Count == 1)
             {
-                player.Open(mrl);
+                player.Open(mrl, AxVLCPlugin2.NoKeyring);
             }
             if (owner.AutoPlay)
             {

@@ -249,8 +249,7 @@ namespace Brarovo.VideoUtils
         {
             if (vlc == null)
                 return false;
-            // Integer division: any pos below the length gives 0, so only the start or the end can
-            // be reached.
+            // pos is in milliseconds like input.Length (a double): 15000 of a 60000 ms clip gives 0.25.
             vlc.input.Position = pos / vlc.input.Length;
             return true;
         }

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Resources;
+using System.Windows.Forms;
+using Brarovo.VideoUtils;
+using Brarovo.VideoUtils.Protocol;
+using Microsoft.Win32;
+using Xunit;
+
+namespace VideoUtils.Tests
+{
+    /// <summary>
+    /// VLC and Axis Media Control playback, and the Axis camera driver against the camera stand-in (jobs 17, 21, 22).
+    /// </summary>
+    public class VlcAxisTests : IClassFixture<CameraFixture>, IDisposable
+    {
+        /// <summary>
+        /// Registration of the Axis Media Control, which AxisCamera looks for (Mono keeps it under /etc/mono/registry).
+        /// </summary>
+        private const string AxisClsid = "CLSID\\{745395C8-D0E1-4227-8586-624CA9A10A8D}";
+
+        private readonly CameraFixture camera;
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "vlcaxis-" + Guid.NewGuid().ToString("N"));
+        private readonly string clip;
+        private readonly Form form = new Form { Width = 320, Height = 240 };
+
+        public VlcAxisTests(CameraFixture camera)
+        {
+            this.camera = camera;
+            Directory.CreateDirectory(dir);
+            clip = Path.Combine(dir, "clip.avi");
+            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=3:size=320x240:rate=25 -c:v mjpeg \"" + clip + "\"");
+            form.Show();
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+            Registry.ClassesRoot.DeleteSubKeyTree(AxisClsid, false);
+            Directory.Delete(dir, true);
+        }
+
+        private IPCameraSettings Settings(VideoDriverType model, int streamType)
+        {
+            return new IPCameraSettings
+            {
+                Id = Guid.NewGuid().ToString(),
+                DriverName = VideoDriverType.GetFirstDriverName(model.ModelName),
+                ModelName = model.ModelName,
+                StreamType = streamType,
+                CameraIP = camera.CameraIP,
+                Login = camera.Login,
+                Password = camera.Password
+            };
+        }
+
+        /// <summary>
+        /// Mean blue-difference chroma of the screen where the form is: about 128 for the grey form, well above it
+        /// while the camera stand-in's blue frames are drawn there.
+        /// </summary>
+        private double FormBlueness()
+        {
+            var at = form.PointToScreen(System.Drawing.Point.Empty);
+            var text = TestUi.RunTool("ffmpeg", string.Format(
+                "-loglevel error -f x11grab -video_size {0}x{1} -i {2}+{3},{4} -frames:v 1 -vf signalstats,metadata=mode=print:key=lavfi.signalstats.UAVG:file=- -f null -",
+                form.ClientSize.Width, form.ClientSize.Height, Environment.GetEnvironmentVariable("DISPLAY"), at.X, at.Y));
+            return double.Parse(text.Substring(text.LastIndexOf('=') + 1), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void VlcPlaysClipAndCameraLiveStream()
+        {
+            var player = new VideoPlayerVlc();
+            var events = new List<VideoPlayerEventArgs.EvType>();
+            var ends = 0;
+            player.PlayerEvent += (s, e) => events.Add(e.EventType);
+            player.EndClip += (s, e) => ends++;
+            player.SetWindowsControl(form);
+            Assert.True(player.OpenFile(clip));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() >= 1, 5000));
+            Assert.Equal(3, player.GetDurationSec());
+
+            player.Pause();
+            Assert.True(TestUi.WaitFor(() => events.Contains(VideoPlayerEventArgs.EvType.Pause), 3000));
+            events.Clear();
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => events.Contains(VideoPlayerEventArgs.EvType.ContinuePlaying), 3000));
+            Assert.True(player.SetCurrentPositionSec(0, 2, null));
+            TestUi.WaitFor(() => false, 400);
+            Assert.Equal(2, player.GetCurrentPositionSec());
+            Assert.True(TestUi.WaitFor(() => ends > 0, 5000));
+            TestUi.WaitFor(() => false, 300);
+            Assert.Equal(1, ends);
+            player.RemoveWindowsControl(form);
+
+            var live = new VideoPlayerVlc();
+            Assert.True(live.CreateView(form, Settings(VideoDriverType.DLink_DCS2130, VideoStreamType.MJpeg)));
+            live.Start();
+            Assert.True(TestUi.WaitFor(() => FormBlueness() > 140, 5000));
+            Assert.True(camera.CountLines("/video/mjpg.cgi") > 0);
+            live.Stop();
+        }
+
+        [Fact]
+        public void VlcHoldsSeekWhileStoppedAndIgnoresEmptyUrl()
+        {
+            var player = new VideoPlayerVlc();
+            var events = new List<VideoPlayerEventArgs.EvType>();
+            player.PlayerEvent += (s, e) => events.Add(e.EventType);
+            player.SetWindowsControl(form);
+
+            Assert.False(player.OpenMedia(string.Empty));
+            player.Play();
+            TestUi.WaitFor(() => false, 300);
+            Assert.Empty(events);
+
+            // Held while stopped, applied by Play: 2 s is reached well before 2 s of playing.
+            Assert.True(player.OpenFile(clip));
+            Assert.True(player.SetCurrentPositionSec(0, 2, clip));
+            player.Play();
+            TestUi.WaitFor(() => false, 500);
+            Assert.Equal(2, player.GetCurrentPositionSec());
+            player.Stop(null);
+        }
+
+        [Fact]
+        public void AxisCameraShowsAndRecordsStream()
+        {
+            Registry.ClassesRoot.CreateSubKey(AxisClsid).Close();
+            var config = Settings(VideoDriverType.Axis_M1031, VideoStreamType.AxisMJpeg);
+            var view = IPCameraFactory.CreateView(config, null, form);
+            Assert.IsType<AxisCamera>(view);
+            Assert.True(view.CreateView(form, config));
+            view.Start();
+            Assert.True(TestUi.WaitFor(() => !((AxisCamera)view).IsCameraStopped(), 5000));
+            Assert.True(TestUi.WaitFor(() => FormBlueness() > 140, 5000));
+            Assert.True(camera.CountLines("/axis-cgi/mjpg/video.cgi") > 0);
+
+            // The recorder has no parent: its control lives on a hidden form.
+            var recorder = IPCameraFactory.Create(config.DriverName, config.ModelName);
+            var files = new List<KeyValuePair<Guid, NewFileArg>>();
+            recorder.NewFileEvent += (id, e) => files.Add(new KeyValuePair<Guid, NewFileArg>(id, e));
+            Assert.True(recorder.Init(config));
+            var file = recorder.StartSaveFile(Path.Combine(dir, "rec"), null);
+            TestUi.WaitFor(() => false, 3000);
+            recorder.StopSaveFile();
+            recorder.Close();
+            view.Stop();
+
+            var record = Assert.Single(files);
+            Assert.Equal(new Guid(config.Id), record.Key);
+            Assert.Equal(file, record.Value.FileName);
+            Assert.Equal(Path.Combine(dir, "rec"), Path.GetDirectoryName(file));
+            Assert.InRange(recorder.GetEncodingTime(file), 1.0, 4.0);
+            Assert.Equal("video", TestUi.RunTool("ffprobe", "-v error -show_entries stream=codec_type -of csv=p=0 \"" + file + "\"").Trim());
+        }
+
+        [Fact]
+        public void AxisCameraNeedsRegisteredControlAndReportsRefusedStream()
+        {
+            Registry.ClassesRoot.DeleteSubKeyTree(AxisClsid, false);
+            var config = Settings(VideoDriverType.Axis_M1031, VideoStreamType.AxisMJpeg);
+            var driver = IPCameraFactory.Create(config.DriverName, config.ModelName);
+            var ex = Assert.Throws<Exception>(() => driver.CreateView(form, config));
+            Assert.Equal(new ResourceManager("VideoUtils.Properties.Resources", typeof(AxisCamera).Assembly)
+                .GetString("AxisCameraUnregisteredComponentAxisMediaControl"), ex.Message);
+            Assert.Empty(form.Controls);
+
+            Registry.ClassesRoot.CreateSubKey(AxisClsid).Close();
+            config.Password = "wrong";
+            var errors = new List<ErrorArg>();
+            driver.ErrorEvent += (id, e) => errors.Add(e);
+            Assert.True(driver.CreateView(form, config));
+            driver.Start();
+            Assert.True(TestUi.WaitFor(() => errors.Count > 0, 5000));
+            Assert.Equal(ErrorArg.ErrorActionEnum.RestartDriver, errors[0].ErrorAction);
+            Assert.True(driver.IsCameraStopped());
+        }
+
+        [Fact]
+        public void AxisPlayerPlaysFileToEndAndReportsUnplayableFile()
+        {
+            var player = new VideoPlayerAxis();
+            var events = new List<VideoPlayerEventArgs>();
+            var ends = 0;
+            player.PlayerEvent += (s, e) => events.Add(e);
+            player.EndClip += (s, e) => ends++;
+            player.SetWindowsControl(form);
+            Assert.Empty(events);
+
+            Assert.True(player.OpenFile(clip));
+            var played = System.Diagnostics.Stopwatch.StartNew();
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetDurationSec() > 0, 3000));
+            Assert.Equal(3.0, player.GetDurationSec(), 1);
+            Assert.True(TestUi.WaitFor(() => ends > 0, 6000));
+            Assert.InRange(played.ElapsedMilliseconds, 2500, 6000);
+
+            var bad = Path.Combine(dir, "bad.avi");
+            File.WriteAllBytes(bad, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+            player.OpenFile(bad);
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => events.Count > 0, 5000));
+            Assert.True(events[0].FatalError);
+            Assert.Equal(1, ends);
+        }
+    }
+}
