@@ -1,5 +1,4 @@
 using System;
-using System.Resources;
 using System.Windows.Forms;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
@@ -12,11 +11,6 @@ namespace VideoUtils.Tests
     /// </summary>
     public class DLinkTests
     {
-        private static string Text(string name)
-        {
-            return new ResourceManager("VideoUtils.Properties.Resources", typeof(DLink2121).Assembly).GetString(name);
-        }
-
         private static IPCameraSettings Settings(VideoDriverType model, CameraFixture camera)
         {
             return new IPCameraSettings
@@ -41,13 +35,13 @@ namespace VideoUtils.Tests
                 Assert.IsType<DLink2121>(driver);
 
                 var ex = Assert.Throws<Exception>(() => driver.CreateView(parent, config));
-                Assert.Equal(Text("DLink2121UnregisteredComponentDcsCliCtrl"), ex.Message);
+                Assert.Equal(TestUi.Text("DLink2121UnregisteredComponentDcsCliCtrl"), ex.Message);
                 Assert.Equal(1, camera.CountLines("GET /dcsclictrl.cab"));
                 Assert.Empty(parent.Controls);
 
                 // A failed install is remembered: the next view does not fetch the cab again.
                 ex = Assert.Throws<Exception>(() => driver.CreateView(parent, config));
-                Assert.Equal(Text("DLink2121UnregisteredComponentDcsCliCtrl"), ex.Message);
+                Assert.Equal(TestUi.Text("DLink2121UnregisteredComponentDcsCliCtrl"), ex.Message);
                 Assert.Equal(1, camera.CountLines("GET /dcsclictrl.cab"));
             }
         }
@@ -63,7 +57,7 @@ namespace VideoUtils.Tests
                 Assert.IsType<DLink950>(driver);
 
                 var ex = Assert.Throws<Exception>(() => driver.CreateView(parent, config));
-                Assert.Equal(Text("DLink950UnregisteredComponentCSViewer"), ex.Message);
+                Assert.Equal(TestUi.Text("DLink950UnregisteredComponentCSViewer"), ex.Message);
                 Assert.Empty(parent.Controls);
                 Assert.Equal(0, camera.CountLines("POST "));
             }

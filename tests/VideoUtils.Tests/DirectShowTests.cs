@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Resources;
 using System.Windows.Forms;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.DirectShow;
@@ -103,8 +102,7 @@ namespace VideoUtils.Tests
             Assert.False(player.OpenFile(Path.Combine(dir, "none.avi")));
             Assert.False(player.IsOpened());
             Assert.Equal(VideoPlayerEventArgs.EvType.FatalError, raised.EventType);
-            var resources = new ResourceManager("VideoUtils.Properties.Resources", typeof(VideoPlayerDS).Assembly);
-            Assert.Equal(resources.GetString("VideoPlayerDSNoWindow"), raised.Message);
+            Assert.Equal(TestUi.Text("VideoPlayerDSNoWindow"), raised.Message);
         }
 
         [Fact]

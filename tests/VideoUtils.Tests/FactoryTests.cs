@@ -1,5 +1,4 @@
 using System;
-using System.Resources;
 using System.Windows.Forms;
 using Brarovo.Framework.Common;
 using Brarovo.VideoUtils;
@@ -23,8 +22,7 @@ namespace VideoUtils.Tests
             Assert.IsType<RtspMencoderDriver>(IPCameraFactory.Create(VideoDriverType.RtspMencoder, VideoDriverType.Axis_P1311.ModelName));
 
             var error = Assert.Throws<BrarovoException>(() => IPCameraFactory.Create(VideoDriverType.DriverMmsStream, "Mms camera"));
-            var text = new ResourceManager("VideoUtils.Properties.Resources", typeof(IPCameraFactory).Assembly).GetString("IPCameraFactoryUnknownDriver");
-            Assert.Equal(string.Format(text, "Mms camera", VideoDriverType.DriverMmsStream), error.Message);
+            Assert.Equal(string.Format(TestUi.Text("IPCameraFactoryUnknownDriver"), "Mms camera", VideoDriverType.DriverMmsStream), error.Message);
         }
 
         [Fact]

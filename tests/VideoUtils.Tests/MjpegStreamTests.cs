@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Resources;
 using System.Windows.Forms;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
@@ -21,9 +20,6 @@ namespace VideoUtils.Tests
     /// </summary>
     public class MjpegStreamTests : IClassFixture<CameraFixture>
     {
-        private static readonly ResourceManager Texts =
-            new ResourceManager("VideoUtils.Properties.Resources", typeof(IPCameraFactory).Assembly);
-
         private readonly CameraFixture camera;
 
         public MjpegStreamTests(CameraFixture camera)
@@ -56,7 +52,7 @@ namespace VideoUtils.Tests
 
         private static string FailedToConnect(IPCameraSettings config)
         {
-            return string.Format(Texts.GetString("MJPEGSourceFailedToConnectCamera"), config.CameraIP);
+            return string.Format(TestUi.Text("MJPEGSourceFailedToConnectCamera"), config.CameraIP);
         }
 
         [Fact]
@@ -162,28 +158,28 @@ namespace VideoUtils.Tests
 
                 view.Start();
                 Assert.True(label.Visible);
-                Assert.Equal(Texts.GetString("StreamCameraWindowConnection"), label.Text);
+                Assert.Equal(TestUi.Text("StreamCameraWindowConnection"), label.Text);
                 Assert.True(TestUi.WaitFor(() => picture.Image != null, 10000), label.Text);
                 Assert.False(label.Visible);
                 var first = Png(picture.Image);
                 Assert.True(TestUi.WaitFor(() => !Png(picture.Image).SequenceEqual(first), 5000));
 
-                menu[Texts.GetString("IPCameraStreamViewControlPause")].PerformClick();
+                menu[TestUi.Text("IPCameraStreamViewControlPause")].PerformClick();
                 var paused = picture.Image;
                 Assert.False(TestUi.WaitFor(() => picture.Image != paused, 1000));
 
-                menu[Texts.GetString("IPCameraStreamViewControlStart")].PerformClick();
+                menu[TestUi.Text("IPCameraStreamViewControlStart")].PerformClick();
                 Assert.True(TestUi.WaitFor(() => picture.Image != paused, 10000));
                 view.Stop();
 
-                menu[Texts.GetString("IPCameraStreamViewControlVideoSize")].MenuItems.Cast<MenuItem>()
+                menu[TestUi.Text("IPCameraStreamViewControlVideoSize")].MenuItems.Cast<MenuItem>()
                     .Single(m => m.Text == VideoStreamSize.VS_320_240.FriendlyName).PerformClick();
                 Assert.Equal(new Size(320, 240), picture.Size);
                 Assert.Equal(320, config.Width);
 
                 config.Password = "wrong";
                 view.Start();
-                Assert.True(TestUi.WaitFor(() => label.Text != Texts.GetString("StreamCameraWindowConnection"), 10000));
+                Assert.True(TestUi.WaitFor(() => label.Text != TestUi.Text("StreamCameraWindowConnection"), 10000));
                 Assert.True(label.Visible);
                 Assert.Equal(FailedToConnect(config), label.Text);
                 view.Stop();

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Resources;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
 using Brarovo.VideoUtils.Protocol.Info;
@@ -18,17 +17,12 @@ namespace VideoUtils.Tests
     /// </summary>
     public class ProtocolTests
     {
-        private static string Text(string key)
-        {
-            return new ResourceManager("VideoUtils.Properties.Resources", typeof(VideoDriverType).Assembly).GetString(key);
-        }
-
         // Job 1: models, streams and sizes as the settings screens list them.
         [Fact]
         public void CatalogFindsModelsStreamsAndSizes()
         {
             Assert.Same(VideoDriverType.Axis_207, VideoDriverType.Parse("Axis 207"));
-            Assert.Equal(Text("VideoDriverTypeIPCameraAxis207"), VideoDriverType.Parse("Axis 207").ToString());
+            Assert.Equal(TestUi.Text("VideoDriverTypeIPCameraAxis207"), VideoDriverType.Parse("Axis 207").ToString());
             Assert.Null(VideoDriverType.Parse("Axis 999"));
             Assert.Equal(VideoDriverType.DLinkCSViewCameraDriver, VideoDriverType.GetFirstDriverName("D-Link DCS-950"));
             Assert.Equal("Axis 999", VideoDriverType.GetFirstDriverName("Axis 999"));
@@ -118,9 +112,9 @@ namespace VideoUtils.Tests
         public void SettingsDisplayUsesLocalizedTexts()
         {
             var yesNo = new BooleanTypeConverter();
-            Assert.Equal(Text("BooleanTypeConverterYes"), yesNo.ConvertTo(true, typeof(string)));
-            Assert.Equal(Text("BooleanTypeConverterNo"), yesNo.ConvertTo(false, typeof(string)));
-            Assert.Equal(true, yesNo.ConvertFrom(Text("BooleanTypeConverterYes")));
+            Assert.Equal(TestUi.Text("BooleanTypeConverterYes"), yesNo.ConvertTo(true, typeof(string)));
+            Assert.Equal(TestUi.Text("BooleanTypeConverterNo"), yesNo.ConvertTo(false, typeof(string)));
+            Assert.Equal(true, yesNo.ConvertFrom(TestUi.Text("BooleanTypeConverterYes")));
 
             var quality = new EnumTypeConverter(typeof(Quality));
             Assert.Equal("High quality", quality.ConvertTo(Quality.High, typeof(string)));
@@ -130,11 +124,11 @@ namespace VideoUtils.Tests
             var properties = TypeDescriptor.GetProperties(new IPCameraExtraSettings());
             var delay = properties["VideoDelay"];
             var url = properties["ExternalCameraURL"];
-            Assert.Equal(Text("IPCameraExtraSettingsCategory"), delay.Category);
-            Assert.Equal(Text("IPCameraExtraSettingsVideoDelayDelayVideo"), delay.DisplayName);
-            Assert.Equal(Text("IPCameraExtraSettingsDescriptionDelayVideo"), delay.Description);
-            Assert.Equal(Text("IPCameraExtraSettingsAddressCameras"), url.DisplayName);
-            Assert.Equal(Text("IPCameraExtraSettingsDescriptionAddressCameras"), url.Description);
+            Assert.Equal(TestUi.Text("IPCameraExtraSettingsCategory"), delay.Category);
+            Assert.Equal(TestUi.Text("IPCameraExtraSettingsVideoDelayDelayVideo"), delay.DisplayName);
+            Assert.Equal(TestUi.Text("IPCameraExtraSettingsDescriptionDelayVideo"), delay.Description);
+            Assert.Equal(TestUi.Text("IPCameraExtraSettingsAddressCameras"), url.DisplayName);
+            Assert.Equal(TestUi.Text("IPCameraExtraSettingsDescriptionAddressCameras"), url.Description);
         }
 
         // Job 4: links to the agent.

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Resources;
 using System.Windows.Forms;
 using Xunit;
 
@@ -13,6 +14,17 @@ namespace VideoUtils.Tests
     /// </summary>
     internal static class TestUi
     {
+        private static readonly ResourceManager Resources =
+            new ResourceManager("VideoUtils.Properties.Resources", typeof(Brarovo.VideoUtils.IPCameraFactory).Assembly);
+
+        /// <summary>
+        /// The library's text for a resource key (its Resources class is internal).
+        /// </summary>
+        public static string Text(string key)
+        {
+            return Resources.GetString(key);
+        }
+
         public static bool WaitFor(Func<bool> condition, int timeoutMs)
         {
             var watch = Stopwatch.StartNew();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Resources;
 using System.Windows.Forms;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
@@ -164,8 +163,7 @@ namespace VideoUtils.Tests
             var config = Settings(VideoDriverType.Axis_M1031, VideoStreamType.AxisMJpeg);
             var driver = IPCameraFactory.Create(config.DriverName, config.ModelName);
             var ex = Assert.Throws<Exception>(() => driver.CreateView(form, config));
-            Assert.Equal(new ResourceManager("VideoUtils.Properties.Resources", typeof(AxisCamera).Assembly)
-                .GetString("AxisCameraUnregisteredComponentAxisMediaControl"), ex.Message);
+            Assert.Equal(TestUi.Text("AxisCameraUnregisteredComponentAxisMediaControl"), ex.Message);
             Assert.Empty(form.Controls);
 
             Registry.ClassesRoot.CreateSubKey(AxisClsid).Close();
