@@ -2,7 +2,7 @@
 // in Filters.cs that renders a real file. The reader whose pins reach a renderer is played through
 // Debian's libvlc (the shared binding LibVlc.VlcPlayer) in the owner window: duration and frame
 // size come from the file, position, rate and the end of the clip from the player, and the end
-// is queued as EC_COMPLETE and posted to the SetNotifyWindow window.
+// is queued as EC_COMPLETE and posted to the SetNotifyWindow window. Its last release stops it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ namespace Brarovo.VideoUtils.DirectShow
     }
 
     internal class FilterGraphImpl : IGraphBuilder, IMediaControl, IMediaEventEx, IMediaSeeking, IMediaPosition,
-        IVideoWindow, IBasicVideo, IBasicAudio
+        IVideoWindow, IBasicVideo, IBasicAudio, IDisposable
     {
         private enum State
         {
@@ -491,6 +491,11 @@ namespace Brarovo.VideoUtils.DirectShow
             player.Rate = (float)rate;
             player.Mute = volume <= -10000;
             player.Play();
+        }
+
+        public void Dispose()
+        {
+            StopPlayer();
         }
 
         private void StopPlayer()
