@@ -20,6 +20,7 @@ namespace AxAXISMEDIACONTROLLib
         private string recordFile;
         private bool mute;
         private int status;
+        private FullScreenWindow fullScreen;
 
         public AxAxisMediaControl()
         {
@@ -94,10 +95,11 @@ namespace AxAXISMEDIACONTROLLib
             }
         }
 
+        /// <summary>Full screen the control's own window covers the screen, playing on.</summary>
         public bool FullScreen
         {
-            get { return player.Fullscreen; }
-            set { player.Fullscreen = value; }
+            get { return fullScreen != null; }
+            set { fullScreen = FullScreenWindow.Switch(fullScreen, this, value); }
         }
 
         /// <summary>Milliseconds; 0 while unknown.</summary>

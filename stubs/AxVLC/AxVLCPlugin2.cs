@@ -19,12 +19,13 @@ namespace AxAXVLC
         internal const string NoKeyring = ":keystore=memory";
 
         private readonly VlcPlayer player = new VlcPlayer();
+        private FullScreenWindow fullScreen;
 
         public AxVLCPlugin2()
         {
             playlist = new VlcPlaylist(this, player);
             input = new VlcInput(player);
-            video = new VlcVideo(player);
+            video = new VlcVideo(this, player);
             audio = new VlcAudio(player);
             player.Playing += (s, e) => Raise(() => MediaPlayerPlaying);
             player.Paused += (s, e) => Raise(() => MediaPlayerPaused);
@@ -57,6 +58,12 @@ namespace AxAXVLC
         public VlcInput input { get; private set; }
         public VlcVideo video { get; private set; }
         public VlcAudio audio { get; private set; }
+
+        internal bool FullScreen
+        {
+            get { return fullScreen != null; }
+            set { fullScreen = FullScreenWindow.Switch(fullScreen, this, value); }
+        }
 
         internal void AttachWindow()
         {
@@ -211,22 +218,24 @@ namespace AxAXVLC
 
     public class VlcVideo
     {
+        private readonly AxVLCPlugin2 owner;
         private readonly VlcPlayer player;
 
-        internal VlcVideo(VlcPlayer player)
+        internal VlcVideo(AxVLCPlugin2 owner, VlcPlayer player)
         {
+            this.owner = owner;
             this.player = player;
         }
 
+        /// <summary>Full screen the control's own window covers the screen, playing on.</summary>
         public bool fullscreen
         {
-            get { return player.Fullscreen; }
-            set { player.Fullscreen = value; }
+            get { return owner.FullScreen; }
         }
 
         public void toggleFullscreen()
         {
-            player.Fullscreen = !player.Fullscreen;
+            owner.FullScreen = !owner.FullScreen;
         }
 
         public int width

@@ -279,7 +279,13 @@ namespace Brarovo.VideoUtils.DirectShow
                 return HResult.Of(HResult.E_INVALIDARG);
             }
             rate = newRate;
-            if (player != null)
+            if (player != null && state == State.Paused)
+            {
+                // A paused libvlc player given a new rate jumps ahead by the time it was paused
+                // when resumed, so a player started paused at the new rate holds the frame.
+                RestartPlayer(true);
+            }
+            else if (player != null)
             {
                 player.Rate = (float)rate;
             }
@@ -350,7 +356,13 @@ namespace Brarovo.VideoUtils.DirectShow
             }
             if (fullScreen == null)
             {
-                fullScreen = new FullScreenWindow(this);
+                fullScreen = new FullScreenWindow(m =>
+                {
+                    if (drain != IntPtr.Zero)
+                    {
+                        PostMessage(drain, m.Msg, m.WParam, m.LParam);
+                    }
+                });
                 fullScreen.Show();
             }
             else
@@ -468,7 +480,9 @@ namespace Brarovo.VideoUtils.DirectShow
             {
                 return;
             }
-            var options = new List<string> { ":start-time=" + (position / 1e7).ToString(CultureInfo.InvariantCulture) };
+            // libvlc draws a paused player's frame only after a seek, so a paused start seeks to 1 ms at least.
+            var start = paused ? Math.Max(position, 10000) : position;
+            var options = new List<string> { ":start-time=" + (start / 1e7).ToString(CultureInfo.InvariantCulture) };
             if (!Renders(Pin.Video))
             {
                 options.Add(":no-video");
@@ -524,33 +538,6 @@ namespace Brarovo.VideoUtils.DirectShow
             if (notifyWindow != IntPtr.Zero)
             {
                 PostMessage(notifyWindow, notifyMessage, IntPtr.Zero, notifyData);
-            }
-        }
-
-        private class FullScreenWindow : Form
-        {
-            private readonly FilterGraphImpl graph;
-
-            public FullScreenWindow(FilterGraphImpl graph)
-            {
-                this.graph = graph;
-                FormBorderStyle = FormBorderStyle.None;
-                StartPosition = FormStartPosition.Manual;
-                Bounds = Screen.PrimaryScreen.Bounds;
-                BackColor = System.Drawing.Color.Black;
-                ShowInTaskbar = false;
-            }
-
-            /// <summary>
-            /// Keyboard and mouse messages go on to the drain.
-            /// </summary>
-            protected override void WndProc(ref Message m)
-            {
-                if (graph.drain != IntPtr.Zero && ((m.Msg >= 0x0100 && m.Msg <= 0x0109) || (m.Msg >= 0x0200 && m.Msg <= 0x020E)))
-                {
-                    PostMessage(graph.drain, m.Msg, m.WParam, m.LParam);
-                }
-                base.WndProc(ref m);
             }
         }
 

@@ -126,12 +126,6 @@ namespace LibVlc
             set { libvlc_audio_set_mute(player, value ? 1 : 0); }
         }
 
-        public bool Fullscreen
-        {
-            get { return libvlc_get_fullscreen(player) != 0; }
-            set { libvlc_set_fullscreen(player, value ? 1 : 0); }
-        }
-
         /// <summary>Frame size of the playing video; 0 x 0 before the first frame.</summary>
         public void GetVideoSize(out int width, out int height)
         {
@@ -195,8 +189,6 @@ namespace LibVlc
         [DllImport(Lib)] private static extern float libvlc_media_player_get_fps(IntPtr player);
         [DllImport(Lib)] private static extern int libvlc_audio_get_mute(IntPtr player);
         [DllImport(Lib)] private static extern void libvlc_audio_set_mute(IntPtr player, int mute);
-        [DllImport(Lib)] private static extern int libvlc_get_fullscreen(IntPtr player);
-        [DllImport(Lib)] private static extern void libvlc_set_fullscreen(IntPtr player, int fullscreen);
         [DllImport(Lib)] private static extern int libvlc_video_get_size(IntPtr player, uint num, out uint width, out uint height);
         [DllImport(Lib)] private static extern IntPtr libvlc_media_player_event_manager(IntPtr player);
         [DllImport(Lib)] private static extern int libvlc_event_attach(IntPtr eventManager, int type, EventCallback callback, IntPtr userData);

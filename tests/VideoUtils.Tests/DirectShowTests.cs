@@ -92,6 +92,68 @@ namespace VideoUtils.Tests
             player.CloseFile();
         }
 
+        /// <summary>
+        /// A 4 s clip: red in second 0, green in 1, blue in 2, yellow in 3.
+        /// </summary>
+        private string Colors()
+        {
+            return Ffmpeg("colors.avi", "-f lavfi -i color=red:s=320x240:d=1 -f lavfi -i color=green:s=320x240:d=1 " +
+                "-f lavfi -i color=blue:s=320x240:d=1 -f lavfi -i color=yellow:s=320x240:d=1 -filter_complex concat=n=4 -c:v mjpeg");
+        }
+
+        private bool Shows(Color color)
+        {
+            var shown = TestUi.ScreenColor(control.RectangleToScreen(new Rectangle(150, 100, 100, 100)));
+            return Math.Abs(shown.R - color.R) + Math.Abs(shown.G - color.G) + Math.Abs(shown.B - color.B) < 60;
+        }
+
+        [Fact]
+        public void StopShowsTheFirstFrame()
+        {
+            var player = new VideoPlayerDS();
+            player.SetWindowsControl(control);
+            Assert.True(player.OpenFile(Colors()));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() > 0.3, 5000));
+            player.Pause();
+            Assert.True(player.SetCurrentPositionSec(0, 3.5, null));
+            Assert.True(TestUi.WaitFor(() => Shows(Color.Yellow), 3000));
+
+            player.Stop(null);
+            Assert.Equal(0, player.GetCurrentPositionSec());
+            Assert.True(TestUi.WaitFor(() => Shows(Color.Red), 3000));
+            player.CloseFile();
+        }
+
+        /// <summary>
+        /// A rate chosen while stopped plays the whole clip from the start; a refused rate names the file.
+        /// </summary>
+        [Fact]
+        public void RateChosenWhileStoppedPlaysFromTheStart()
+        {
+            var file = Colors();
+            var player = new VideoPlayerDS();
+            player.SetWindowsControl(control);
+            var ends = 0;
+            VideoPlayerEventArgs error = null;
+            player.EndClip += (s, e) => ends++;
+            player.PlayerEvent += (s, e) => error = e;
+            Assert.True(player.OpenFile(file));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() > 0.3, 5000));
+            player.Stop(null);
+
+            player.SetRate(-1);
+            Assert.Equal(string.Format(TestUi.Text("VideoPlayerDSFailedToSetPlaySpeed"), file, -100), error.Message);
+            player.SetRate(2);
+            TestUi.WaitFor(() => false, 1000);
+            var played = System.Diagnostics.Stopwatch.StartNew();
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => ends > 0, 5000));
+            Assert.InRange(played.ElapsedMilliseconds, 1850, 3000);
+            player.CloseFile();
+        }
+
         [Fact]
         public void OpenFileWithoutAWindowRaisesFatalError()
         {

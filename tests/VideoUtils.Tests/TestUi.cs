@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using Xunit;
@@ -38,6 +39,26 @@ namespace VideoUtils.Tests
                 System.Threading.Thread.Sleep(10);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Mean colour of a screen area, grabbed from the X display.
+        /// </summary>
+        public static Color ScreenColor(Rectangle area)
+        {
+            var info = new ProcessStartInfo("ffmpeg", string.Format(
+                "-loglevel error -f x11grab -video_size {0}x{1} -i {2}+{3},{4} -frames:v 1 -vf scale=1:1:flags=area -pix_fmt rgb24 -f rawvideo -",
+                area.Width, area.Height, Environment.GetEnvironmentVariable("DISPLAY"), area.X, area.Y))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (var process = Process.Start(info))
+            {
+                var rgb = new System.IO.BinaryReader(process.StandardOutput.BaseStream).ReadBytes(3);
+                process.WaitForExit();
+                return Color.FromArgb(rgb[0], rgb[1], rgb[2]);
+            }
         }
 
         public static string RunTool(string fileName, string arguments)

@@ -55,16 +55,51 @@ namespace VideoUtils.Tests
         }
 
         /// <summary>
-        /// Mean blue-difference chroma of the screen where the form is: about 128 for the grey form, well above it
+        /// Mean blue-difference chroma of the screen where the form is: about 120 for the grey form, well above 128
         /// while the camera stand-in's blue frames are drawn there.
         /// </summary>
         private double FormBlueness()
         {
-            var at = form.PointToScreen(System.Drawing.Point.Empty);
-            var text = TestUi.RunTool("ffmpeg", string.Format(
-                "-loglevel error -f x11grab -video_size {0}x{1} -i {2}+{3},{4} -frames:v 1 -vf signalstats,metadata=mode=print:key=lavfi.signalstats.UAVG:file=- -f null -",
-                form.ClientSize.Width, form.ClientSize.Height, Environment.GetEnvironmentVariable("DISPLAY"), at.X, at.Y));
-            return double.Parse(text.Substring(text.LastIndexOf('=') + 1), System.Globalization.CultureInfo.InvariantCulture);
+            var c = TestUi.ScreenColor(form.RectangleToScreen(form.ClientRectangle));
+            return 128 - 0.1687 * c.R - 0.3313 * c.G + 0.5 * c.B;
+        }
+
+        /// <summary>
+        /// Mean brightness of a screen area right of the form: the black screen unless a picture covers it.
+        /// </summary>
+        private float OutsideBrightness()
+        {
+            var screen = Screen.PrimaryScreen.Bounds;
+            var area = new System.Drawing.Rectangle(screen.Right - 150, screen.Height / 2 - 50, 100, 100);
+            Assert.False(form.Bounds.IntersectsWith(area));
+            return TestUi.ScreenColor(area).GetBrightness();
+        }
+
+        /// <summary>
+        /// Plays an 8 s clip, then shows it over the whole screen and back in the form, playing on.
+        /// </summary>
+        private void PlaysFullScreenAndBack(IVideoPlayer player)
+        {
+            var longClip = Path.Combine(dir, "long.avi");
+            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=8:size=320x240:rate=25 -c:v mjpeg \"" + longClip + "\"");
+            player.SetWindowsControl(form);
+            Assert.True(player.OpenFile(longClip));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() >= 1, 5000));
+            Assert.Equal(0, OutsideBrightness());
+
+            var played = player.GetCurrentPositionSec();
+            player.FullScreen = true;
+            Assert.True(player.FullScreen);
+            Assert.True(TestUi.WaitFor(() => OutsideBrightness() > 0.2, 3000));
+            Assert.InRange(player.GetCurrentPositionSec(), played, 8);
+
+            played = player.GetCurrentPositionSec();
+            player.FullScreen = false;
+            Assert.False(player.FullScreen);
+            Assert.True(TestUi.WaitFor(() => OutsideBrightness() == 0, 3000));
+            Assert.NotEqual(form.BackColor.ToArgb(), TestUi.ScreenColor(form.RectangleToScreen(form.ClientRectangle)).ToArgb());
+            Assert.InRange(player.GetCurrentPositionSec(), played, 8);
         }
 
         [Fact]
@@ -100,6 +135,12 @@ namespace VideoUtils.Tests
             Assert.True(TestUi.WaitFor(() => FormBlueness() > 140, 5000));
             Assert.True(camera.CountLines("/video/mjpg.cgi") > 0);
             live.Stop();
+        }
+
+        [Fact]
+        public void VlcFullScreenCoversTheScreen()
+        {
+            PlaysFullScreenAndBack(new VideoPlayerVlc());
         }
 
         [Fact]
@@ -175,6 +216,12 @@ namespace VideoUtils.Tests
             Assert.True(TestUi.WaitFor(() => errors.Count > 0, 5000));
             Assert.Equal(ErrorArg.ErrorActionEnum.RestartDriver, errors[0].ErrorAction);
             Assert.True(driver.IsCameraStopped());
+        }
+
+        [Fact]
+        public void AxisPlayerFullScreenCoversTheScreen()
+        {
+            PlaysFullScreenAndBack(new VideoPlayerAxis());
         }
 
         [Fact]

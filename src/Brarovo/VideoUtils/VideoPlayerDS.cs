@@ -442,7 +442,7 @@ namespace Brarovo.VideoUtils
             }
             if (hResult != 0 && PlayerEvent != null)
             {
-                PlayerEvent.Invoke(this, new VideoPlayerEventArgs(VideoPlayerEventArgs.EvType.Error, Resources.VideoPlayerDSFailedToSetPlaySpeed));
+                PlayerEvent.Invoke(this, new VideoPlayerEventArgs(VideoPlayerEventArgs.EvType.Error, string.Format(Resources.VideoPlayerDSFailedToSetPlaySpeed, filename, rate * 100)));
             }
         }
 
