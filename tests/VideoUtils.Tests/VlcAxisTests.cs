@@ -28,8 +28,7 @@ namespace VideoUtils.Tests
         {
             this.camera = camera;
             Directory.CreateDirectory(dir);
-            clip = Path.Combine(dir, "clip.avi");
-            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=3:size=320x240:rate=25 -c:v mjpeg \"" + clip + "\"");
+            clip = Clip("clip.avi", 3);
             form.Show();
         }
 
@@ -38,6 +37,16 @@ namespace VideoUtils.Tests
             form.Dispose();
             Registry.ClassesRoot.DeleteSubKeyTree(AxisClsid, false);
             Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// A 320x240 test-pattern clip of the given length, made by ffmpeg.
+        /// </summary>
+        private string Clip(string name, int seconds)
+        {
+            var file = Path.Combine(dir, name);
+            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=" + seconds + ":size=320x240:rate=25 -c:v mjpeg \"" + file + "\"");
+            return file;
         }
 
         private IPCameraSettings Settings(VideoDriverType model, int streamType)
@@ -80,8 +89,7 @@ namespace VideoUtils.Tests
         /// </summary>
         private void PlaysFullScreenAndBack(IVideoPlayer player)
         {
-            var longClip = Path.Combine(dir, "long.avi");
-            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=8:size=320x240:rate=25 -c:v mjpeg \"" + longClip + "\"");
+            var longClip = Clip("long.avi", 8);
             player.SetWindowsControl(form);
             Assert.True(player.OpenFile(longClip));
             player.Play();
