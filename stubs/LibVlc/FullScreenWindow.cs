@@ -16,7 +16,6 @@ namespace LibVlc
         private readonly Control video;
         private readonly Control parent;
         private readonly Rectangle bounds;
-        private readonly DockStyle dock;
 
         /// <summary>
         /// A window for a player to draw into; its keyboard and mouse messages go to input.
@@ -33,16 +32,17 @@ namespace LibVlc
 
         /// <summary>
         /// Fills the window with a control. Its X window moves along with the player's video inside
-        /// it, so playback goes on undisturbed; Dispose puts the control back where it was.
+        /// it, so playback goes on undisturbed; Dispose puts the control back where it was. Its bounds
+        /// are set, not its Dock: Mono gives a control leaving Dock its old bounds without resizing
+        /// its X window, and the video would stay screen-sized.
         /// </summary>
         private FullScreenWindow(Control video) : this((Action<Message>)null)
         {
             this.video = video;
             parent = video.Parent;
             bounds = video.Bounds;
-            dock = video.Dock;
-            video.Dock = DockStyle.Fill;
             Controls.Add(video);
+            video.Bounds = ClientRectangle;
         }
 
         /// <summary>
@@ -77,9 +77,8 @@ namespace LibVlc
         {
             if (disposing && video != null)
             {
-                video.Dock = dock;
-                video.Bounds = bounds;
                 parent.Controls.Add(video);
+                video.Bounds = bounds;
             }
             base.Dispose(disposing);
         }

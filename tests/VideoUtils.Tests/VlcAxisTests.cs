@@ -19,10 +19,18 @@ namespace VideoUtils.Tests
         /// </summary>
         private const string AxisClsid = "CLSID\\{745395C8-D0E1-4227-8586-624CA9A10A8D}";
 
+        /// <summary>
+        /// The colours of the clip frame's quarters: top left, top right, bottom left, bottom right.
+        /// </summary>
+        private static readonly System.Drawing.Color[] Quarters =
+        {
+            System.Drawing.Color.Red, System.Drawing.Color.Lime, System.Drawing.Color.Blue, System.Drawing.Color.White
+        };
+
         private readonly CameraFixture camera;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "vlcaxis-" + Guid.NewGuid().ToString("N"));
         private readonly string clip;
-        private readonly Form form = new Form { Width = 320, Height = 240 };
+        private readonly Form form = new Form { Width = 480, Height = 360 };
 
         public VlcAxisTests(CameraFixture camera)
         {
@@ -40,13 +48,49 @@ namespace VideoUtils.Tests
         }
 
         /// <summary>
-        /// A 320x240 test-pattern clip of the given length, made by ffmpeg.
+        /// A 320x240 clip of the given length, made by ffmpeg, whose frame has a quarter in each of the Quarters colours.
         /// </summary>
         private string Clip(string name, int seconds)
         {
             var file = Path.Combine(dir, name);
-            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=" + seconds + ":size=320x240:rate=25 -c:v mjpeg \"" + file + "\"");
+            TestUi.RunTool("ffmpeg", "-loglevel error -f lavfi -i color=c=red:s=320x240:r=25:d=" + seconds
+                + ",drawbox=x=160:w=160:h=120:c=lime:t=fill,drawbox=y=120:w=160:h=120:c=blue:t=fill,drawbox=x=160:y=120:w=160:h=120:c=white:t=fill"
+                + " -c:v mjpeg \"" + file + "\"");
             return file;
+        }
+
+        /// <summary>
+        /// The screen area of the player's video control: the innermost control in the form.
+        /// </summary>
+        private System.Drawing.Rectangle VideoArea()
+        {
+            Control video = form;
+            while (video.Controls.Count > 0)
+            {
+                video = video.Controls[0];
+            }
+            return video.RectangleToScreen(video.ClientRectangle);
+        }
+
+        /// <summary>
+        /// Whether the frame is fitted, at its own aspect, into the area: the middle of each quarter of the fitted
+        /// frame shows the quarter's colour.
+        /// </summary>
+        private bool ShowsFittedFrame(System.Drawing.Rectangle area)
+        {
+            var width = Math.Min(area.Width, area.Height * 4 / 3);
+            var height = width * 3 / 4;
+            for (var i = 0; i < Quarters.Length; i++)
+            {
+                var x = area.X + (area.Width - width) / 2 + (i % 2) * width / 2 + width / 8;
+                var y = area.Y + (area.Height - height) / 2 + (i / 2) * height / 2 + height / 8;
+                var c = TestUi.ScreenColor(new System.Drawing.Rectangle(x, y, width / 4, height / 4));
+                if (Math.Abs(c.R - Quarters[i].R) + Math.Abs(c.G - Quarters[i].G) + Math.Abs(c.B - Quarters[i].B) > 120)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private IPCameraSettings Settings(VideoDriverType model, int streamType)
@@ -85,7 +129,8 @@ namespace VideoUtils.Tests
         }
 
         /// <summary>
-        /// Plays an 8 s clip, then shows it over the whole screen and back in the form, playing on.
+        /// Plays an 8 s clip, then shows it over the whole screen and back in the form, playing on, fitted as before, and
+        /// so is the next clip.
         /// </summary>
         private void PlaysFullScreenAndBack(IVideoPlayer player)
         {
@@ -95,6 +140,8 @@ namespace VideoUtils.Tests
             player.Play();
             Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() >= 1, 5000));
             Assert.Equal(0, OutsideBrightness());
+            var area = VideoArea();
+            Assert.True(TestUi.WaitFor(() => ShowsFittedFrame(area), 3000));
 
             var played = player.GetCurrentPositionSec();
             player.FullScreen = true;
@@ -106,8 +153,13 @@ namespace VideoUtils.Tests
             player.FullScreen = false;
             Assert.False(player.FullScreen);
             Assert.True(TestUi.WaitFor(() => OutsideBrightness() == 0, 3000));
-            Assert.NotEqual(form.BackColor.ToArgb(), TestUi.ScreenColor(form.RectangleToScreen(form.ClientRectangle)).ToArgb());
+            Assert.True(TestUi.WaitFor(() => ShowsFittedFrame(area), 3000));
             Assert.InRange(player.GetCurrentPositionSec(), played, 8);
+
+            player.Stop(null);
+            Assert.True(player.OpenFile(clip));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => ShowsFittedFrame(area), 3000));
         }
 
         [Fact]
