@@ -101,10 +101,13 @@ namespace VideoUtils.Tests
         [Fact]
         public async Task CheckErrorThrowsTheRequestsError()
         {
+            using (var ok = new Agent(200, "<root><Encoder>mencoder</Encoder></root>"))
             using (var agent = new Agent(500, "failed"))
             {
+                // A failed read after a successful one on the same instance gives no stream.
                 var request = new RequestToAgent();
-                Assert.Null(await Task.Run(() => request.ReadSync<VideoEncoderInfo>(agent.Url + "/x", null)));
+                Assert.NotNull(await Task.Run(() => request.ReadSync<VideoEncoderInfo>(ok.Url + "/x", null)));
+                Assert.Null(await Task.Run(() => request.ReadSync(agent.Url + "/x", null)));
                 var error = Assert.Throws<WebException>(() => request.CheckError());
                 Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)error.Response).StatusCode);
             }

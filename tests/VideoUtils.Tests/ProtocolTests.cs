@@ -73,6 +73,9 @@ namespace VideoUtils.Tests
             var upgraded = new IPCameraSettings { ExternalCameraUrl = "http://keep", XmlExtraSettingsType = "type=1;externalCameraURL=http://new" };
             upgraded.Upgrade();
             Assert.Equal("http://new", upgraded.ExternalCameraUrl);
+            upgraded.XmlExtraSettingsType = "externalCameraURL=http://new/v?user=a&pw=b;type=1";
+            upgraded.Upgrade();
+            Assert.Equal("http://new/v?user=a&pw=b", upgraded.ExternalCameraUrl);
         }
 
         [Fact]
@@ -96,6 +99,8 @@ namespace VideoUtils.Tests
             Assert.Equal(9L, list.Configs[1].MaxStorage);
             Assert.Equal(30, list.Configs[1].FileSaveTime);
             Assert.Equal("pass", list.Notification.SmtpAuthPassword);
+            list.PeriodicalTasks.Add(new HttpTask { Url = "http://127.0.0.1/t", Time = new TimeSpan(5, 30, 0) });
+            Assert.Equal(new TimeSpan(5, 30, 0), ProtocolHelper.Deserialize<VideoStorageCfgList>(ProtocolHelper.SerializeObject(list)).PeriodicalTasks[0].Time);
 
             var devices = new HashSet<DeviceRms>(new[] { "a", "b", "a" }.Select(id => ProtocolHelper.Deserialize<DeviceRms>("<i><Id>" + id + "</Id><Model>m</Model></i>")));
             Assert.Equal(new[] { "a", "b" }, devices.Select(d => d.Id));

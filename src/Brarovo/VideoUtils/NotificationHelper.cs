@@ -129,7 +129,7 @@ namespace Brarovo.VideoUtils
         private static void WriteTextStream(Stream dataStream, string text, string tag)
         {
             WriteTextStream(dataStream, "<" + tag + ">");
-            WriteTextStream(dataStream, text);
+            WriteTextStream(dataStream, System.Security.SecurityElement.Escape(text));
             WriteTextStream(dataStream, "</" + tag + ">");
         }
 
@@ -184,6 +184,7 @@ namespace Brarovo.VideoUtils
             message.BodyEncoding = System.Text.Encoding.UTF8;
 
             SendSmtpMessage(notification, message);
+            message.Dispose();
         }
 
         public static void SendSmtpMessage(NotificationConfig notification, MailMessage message)
@@ -215,7 +216,7 @@ namespace Brarovo.VideoUtils
                 client.EnableSsl = notification.SmtpUseAuth;
                 client.DeliveryMethod = SmtpDeliveryMethod.Network;
 
-                client.Send(message);
+                using (client) client.Send(message);
             }
             catch (Exception exception)
             {

@@ -147,7 +147,7 @@ namespace Brarovo.VideoUtils.Protocol
 				return null;
 			
             return (from t in xmlExtraSettingsType.Split(';')
-                    let vals = t.Split('=')
+                    let vals = t.Split(new[] { '=' }, 2)
                     where vals.Length == 2
                     where vals[0] == "externalCameraURL"
                     select vals[1]).FirstOrDefault();

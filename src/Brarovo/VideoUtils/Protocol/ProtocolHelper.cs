@@ -15,19 +15,21 @@ namespace Brarovo.VideoUtils.Protocol
 	{
 		private static readonly ILog Log = LogManager.GetLogger(typeof(ProtocolHelper));
 		/// <summary>
-		/// Plain Dictionary without a lock, so calls to GetXmlSerializer from several threads at
-		/// once can corrupt the cache or throw on Add.
+		/// Serializers by type; GetXmlSerializer locks it, as agent requests run on several threads.
 		/// </summary>
 		private static readonly Dictionary<Type, XmlSerializer> AllClasses = new Dictionary<Type, XmlSerializer>();
 
 		private static XmlSerializer GetXmlSerializer(Type classType)
 		{
-			XmlSerializer xmlSerializer;
-			if (AllClasses.TryGetValue(classType, out xmlSerializer)) return xmlSerializer;
+			lock (AllClasses)
+			{
+				XmlSerializer xmlSerializer;
+				if (AllClasses.TryGetValue(classType, out xmlSerializer)) return xmlSerializer;
 
-			xmlSerializer = new XmlSerializer(classType);
-			AllClasses.Add(classType, xmlSerializer);
-			return xmlSerializer;
+				xmlSerializer = new XmlSerializer(classType);
+				AllClasses.Add(classType, xmlSerializer);
+				return xmlSerializer;
+			}
 		}
 		
 		/// <summary>

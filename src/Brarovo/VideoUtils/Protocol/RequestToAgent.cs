@@ -68,8 +68,8 @@ namespace Brarovo.VideoUtils.Protocol
         {
             Log.Info("Call Read from Agent: "  +url);
             worker = worker1;
-            // Clears Error and Cancelled and resets the event, so results from an earlier call do
-            // not leak into this one.
+            // Clears Error, Cancelled and the result and resets the event, so results from an
+            // earlier call do not leak into this one.
             InitOperation();
             DateTime t = DateTime.Now;
             using (client = new WebClient())
@@ -102,8 +102,7 @@ namespace Brarovo.VideoUtils.Protocol
                 while (true);
             }
             
-            // On a cancel or timeout the result is null. A stream left from an earlier call on
-            // this instance is returned if the request failed.
+            // On a cancel, a timeout or a failed request the result is null.
             return !Cancelled ? result : null;
         }
 
@@ -138,6 +137,7 @@ namespace Brarovo.VideoUtils.Protocol
         {
             Error = null;
             Cancelled = false;
+            result = null;
             ready.Reset();
         }
 

@@ -336,6 +336,7 @@ namespace Brarovo.VideoUtils.Protocol
     public string Login { get; set; }
     public string Password { get; set; }
 
+    [XmlIgnore]
     public TimeSpan Time
     {
       get
@@ -346,6 +347,17 @@ namespace Brarovo.VideoUtils.Protocol
       {
         time = value;
       }
+    }
+
+    /// <summary>
+    /// Time as an XML duration (PT4H), since XmlSerializer writes a TimeSpan as an empty element;
+    /// an empty element, as older writers left it, reads as zero.
+    /// </summary>
+    [XmlElement("Time")]
+    public string TimeXml
+    {
+      get { return System.Xml.XmlConvert.ToString(time); }
+      set { time = string.IsNullOrEmpty(value) ? TimeSpan.Zero : System.Xml.XmlConvert.ToTimeSpan(value); }
     }
 
     int periodHour = 24;

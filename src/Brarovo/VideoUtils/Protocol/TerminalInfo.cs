@@ -89,8 +89,10 @@ namespace Brarovo.VideoUtils.Protocol
             foreach (var drive in drives)
             {
                 // Turns "C:\" into the WMI key deviceid="C:".
-                var diskManOb = new ManagementObject("win32_logicaldisk.deviceid=\"" + drive.Replace(":\\", "") + ":\"");
-                if (diskManOb["DriveType"].ToString() != "3") continue;
+                string driveType;
+                using (var diskManOb = new ManagementObject("win32_logicaldisk.deviceid=\"" + drive.Replace(":\\", "") + ":\""))
+                    driveType = diskManOb["DriveType"].ToString();
+                if (driveType != "3") continue;
 
                 ulong fb;
                 ulong ftb;
