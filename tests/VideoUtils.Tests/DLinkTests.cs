@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using Brarovo.VideoUtils;
 using Brarovo.VideoUtils.Protocol;
+using Microsoft.Win32;
 using Xunit;
 
 namespace VideoUtils.Tests
@@ -60,6 +61,36 @@ namespace VideoUtils.Tests
                 Assert.Equal(TestUi.Text("DLink950UnregisteredComponentCSViewer"), ex.Message);
                 Assert.Empty(parent.Controls);
                 Assert.Equal(0, camera.CountLines("POST "));
+                // Disposing a camera whose viewer was never built releases nothing and throws nothing.
+                driver.Dispose();
+            }
+        }
+
+        [Fact]
+        public void DLink950CreateViewAfterInitPutsViewerAndMenuInParent()
+        {
+            const string ViewerClsid = "CLSID\\{EFFDEEEC-F9E1-4461-91D2-DAEB8CC595F1}";
+            Registry.ClassesRoot.CreateSubKey(ViewerClsid).Close();
+            try
+            {
+                using (var camera = new CameraFixture())
+                using (var parent = new Form())
+                {
+                    var config = Settings(VideoDriverType.DLink_DCS950, camera);
+                    var driver = new DLink950();
+                    // Init builds the viewer without a parent; its login calls need the ActiveX control, absent here.
+                    Assert.ThrowsAny<Exception>(() => driver.Init(config));
+
+                    Assert.True(driver.CreateView(parent, config));
+                    var view = driver.GetControl();
+                    Assert.Same(parent, view.Parent);
+                    Assert.Single(view.Controls);
+                    Assert.Equal(2, view.ContextMenu.MenuItems.Count);
+                }
+            }
+            finally
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree(ViewerClsid, false);
             }
         }
     }

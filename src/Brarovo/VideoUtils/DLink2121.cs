@@ -28,6 +28,7 @@ namespace Brarovo.VideoUtils
     private static readonly object lockInstallCtrl = new object();
     private bool? isInstalled;
     private const int InstallCtrlTimeoutMs = 800;
+    private const int LiveStreamTimeoutMs = 10000;
 
     public event NewFileEventHandler NewFileEvent;
     public event ErrorEventHandler ErrorEvent;
@@ -115,6 +116,7 @@ namespace Brarovo.VideoUtils
           Directory.CreateDirectory(path);
         }
 
+        fileWatcher?.Dispose();
         fileWatcher = IPCameraUtils.CreateFileWatcher(path, "*.avi", FileWatcherCreated);
         fileWatcher.IncludeSubdirectories = true;
 
@@ -127,8 +129,16 @@ namespace Brarovo.VideoUtils
         dcscontrol1.RecordingFileInterval = 3600; //время записи одного файла (сек.)
         dcscontrol1.RecordLoop = 1;
         dcscontrol1.Play();
+        var waitUntil = DateTime.Now.AddMilliseconds(LiveStreamTimeoutMs);
         while (dcscontrol1.IsOnLiveStreamIn(0) == 0)
         {
+          if (DateTime.Now > waitUntil)
+          {
+            Log.Error("No live stream from camera " + config.CameraIP);
+            ErrorEvent?.Invoke(deviceId, new ErrorArg("No live stream from camera " + config.CameraIP, ErrorArg.ErrorActionEnum.RestartDriver));
+            return null;
+          }
+
           System.Threading.Thread.Sleep(100);
         }
 
@@ -324,6 +334,12 @@ namespace Brarovo.VideoUtils
       if (dcscontrol1 == null)
       {
         CreateAx(parent1);
+      } else if (parent1 != null && tmp == null)
+      {
+        // контрол, созданный в Init на скрытой форме, переносим в родителя
+        tmp = new Control { Location = parent1.Location, Size = parent1.Size, Name = "tmp", Dock = DockStyle.Fill };
+        parent1.Controls.Add(tmp);
+        tmp.Controls.Add(dcscontrol1);
       }
 
       Init(config);
@@ -504,7 +520,10 @@ namespace Brarovo.VideoUtils
         dcscontrol1.StopLiveStreamIn(2);
       }
 
-      itemAudio.Checked = config.WriteAudio;
+      if (itemAudio != null)
+      {
+        itemAudio.Checked = config.WriteAudio;
+      }
     }
 
     private const int WriteVideoAudio = 0;
@@ -556,8 +575,12 @@ namespace Brarovo.VideoUtils
             }
           }
 
-          Log.Debug("Delete dir: " + dirToDelete);
-          Directory.Delete(dirToDelete, true);
+          // каталог, в котором пишется следующий файл, не удаляем
+          if (Directory.GetFiles(dirToDelete, "*.avi", SearchOption.AllDirectories).Length == 0)
+          {
+            Log.Debug("Delete dir: " + dirToDelete);
+            Directory.Delete(dirToDelete, true);
+          }
         }
       } catch (Exception ex)
       {
@@ -581,7 +604,8 @@ namespace Brarovo.VideoUtils
           {
             ErrorEvent?.Invoke(deviceId, new ErrorArg("Find new file", ErrorArg.ErrorActionEnum.Nothing));
             CopyLastFile();
-            return;
+            // следующий файл записи получает своё имя
+            currentTmpFileName = Guid.NewGuid().ToString();
           }
 
           CopyLastFile();

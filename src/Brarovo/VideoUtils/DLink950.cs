@@ -135,8 +135,8 @@ namespace Brarovo.VideoUtils
         }
 
         /// <summary>
-        /// The context menu must already exist, since the sound item at index 0 is ticked here;
-        /// that is only so after CreateView with a non-null parent.
+        /// The sound item at index 0 of the context menu is ticked here when the menu exists; that
+        /// is only so after CreateView with a non-null parent.
         /// </summary>
         public void SetSound(bool on)
         {
@@ -149,7 +149,10 @@ namespace Brarovo.VideoUtils
             {
                 ax.AudioStop();
             }
-            tmp.ContextMenu.MenuItems[0].Checked = config.WriteAudio;
+            if (tmp?.ContextMenu != null)
+            {
+                tmp.ContextMenu.MenuItems[0].Checked = config.WriteAudio;
+            }
         }
 
         /// <summary>
@@ -202,8 +205,9 @@ namespace Brarovo.VideoUtils
         }
 
         /// <summary>
-        /// When the viewer already exists, only the parent and menu are refreshed; config is
-        /// ignored in that case.
+        /// When the viewer already exists, only the parent and menu are refreshed (a viewer built
+        /// by Init on the stub form moves into a wrapper in the parent); config is ignored in that
+        /// case.
         /// </summary>
         public bool CreateView(Control parent, IPCameraSettings config)
         {
@@ -214,6 +218,12 @@ namespace Brarovo.VideoUtils
                 // Init runs right after CreateAx so the viewer has credentials, ports and cookie
                 // before any Start call.
                 Init(config);
+            }
+            else if (parent != null && tmp == null)
+            {
+                tmp = new Control { Location = parent.Location, Size = parent.Size, Name = "tmp", Dock = DockStyle.Fill };
+                parent.Controls.Add(tmp);
+                tmp.Controls.Add(ax);
             }
             if (parent != null)
             {
@@ -313,8 +323,11 @@ namespace Brarovo.VideoUtils
 
         public void Close()
         {
-            StopView();
-            StopSaveFile();
+            if (ax != null)
+            {
+                StopView();
+                StopSaveFile();
+            }
         }
 
         /// <summary>
@@ -331,6 +344,17 @@ namespace Brarovo.VideoUtils
         public void Dispose()
         {
             Close();
+            if (ax != null)
+            {
+                ax.Dispose();
+                ax = null;
+            }
+            if (stubForm != null)
+            {
+                stubForm.Dispose();
+                stubForm = null;
+            }
+            initWaitHandle.Close();
         }
 
         private bool StartView()
@@ -389,6 +413,7 @@ namespace Brarovo.VideoUtils
             }
 
             // starting file watcher.
+            fileWatcher?.Dispose();
             fileWatcher = IPCameraUtils.CreateFileWatcher(path, "*.sub", fileWatcher_Created);
 
             // specify the destination for storing the video.
@@ -419,6 +444,8 @@ namespace Brarovo.VideoUtils
             if (fileWatcher != null)
             {
                 fileWatcher.EnableRaisingEvents = false;
+                fileWatcher.Dispose();
+                fileWatcher = null;
             }
             int status = 0;
             try
