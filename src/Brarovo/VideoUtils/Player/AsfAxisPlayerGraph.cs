@@ -85,11 +85,18 @@ namespace Brarovo.VideoUtils.Player
                 DsError.ThrowExceptionForHR(hr);
                 if (srcOutAudio != null)
                 {
-                    // Falls back to ffdshow audio. If that also fails, audio is dropped by setting
-                    // srcOutAudio to null.
-                    if (!TryAxisAccAudio() && !TryBuildFfdshowAudioDecoder(srcOutAudio))
+                    // Falls back to ffdshow audio, whose input is the pin the source now feeds. If
+                    // that also fails, audio is dropped by setting srcOutAudio to null.
+                    if (!TryAxisAccAudio())
                     {
-                        srcOutAudio = null;
+                        if (TryBuildFfdshowAudioDecoder(srcOutAudio))
+                        {
+                            srcOutAudio.ConnectedTo(out audioDecoderIn);
+                        }
+                        else
+                        {
+                            srcOutAudio = null;
+                        }
                         audioDecoderOut = ffdshowAudioOut;
                     }
                     if (srcOutAudio != null )
@@ -121,7 +128,7 @@ namespace Brarovo.VideoUtils.Player
                 if (srcOutAudio != null)
                 {
                     DsError.ThrowExceptionForHR(graphBuilder.Disconnect(srcOutAudio));
-                    DsError.ThrowExceptionForHR(graphBuilder.Disconnect(videoDecoderOut));
+                    DsError.ThrowExceptionForHR(graphBuilder.Disconnect(audioDecoderIn));
                 }
                 // The reader must be disconnected before removal, or RemoveFilter would leave the
                 // decoder inputs half-linked.

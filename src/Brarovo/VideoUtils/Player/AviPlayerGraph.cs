@@ -73,7 +73,7 @@ namespace Brarovo.VideoUtils.Player
                 var decoderIn = DsFindPin.ByName(videoFilter, videoFilterPinName);
                 // Video is reconnected to the same decoder pin name recorded earlier. A failure
                 // throws and returns false.
-                DsError.ThrowExceptionForHR(graphBuilder.ConnectDirect(decoderIn, splitOut, null));
+                DsError.ThrowExceptionForHR(graphBuilder.ConnectDirect(splitOut, decoderIn, null));
 
                 if (audioFilterPinName != null)
                 {
@@ -85,7 +85,7 @@ namespace Brarovo.VideoUtils.Player
                         {
                             // An audio connect failure is ignored, so playback continues without
                             // audio.
-                            graphBuilder.Connect(decoderInAudio, splitOutAudio);
+                            graphBuilder.Connect(splitOutAudio, decoderInAudio);
                         }
                     }
                 }
@@ -105,6 +105,8 @@ namespace Brarovo.VideoUtils.Player
         public override void DoRelease()
         {
             ReleaseComObject(ref aviSpliterFilter);
+            ReleaseComObject(ref videoFilter);
+            ReleaseComObject(ref audioFilter);
         }
 
         /// <summary>
@@ -113,11 +115,11 @@ namespace Brarovo.VideoUtils.Player
         private void ClearSourceFilter(IGraphBuilder graphBuilder)
         {
             sourceFilterGuid = Guid.Empty;
-            aviSpliterFilter = null;
+            ReleaseComObject(ref aviSpliterFilter);
             videoFilterPinName = null;
             audioFilterPinName = null;
-            videoFilter = null;
-            audioFilter = null;
+            ReleaseComObject(ref videoFilter);
+            ReleaseComObject(ref audioFilter);
 
             // список найденных фильтров (их может быть несколько) которые не нужны в новом графе
             var removeFilterList = new List<IBaseFilter>();
@@ -169,9 +171,10 @@ namespace Brarovo.VideoUtils.Player
                                 {
                                     break;
                                 }
-                                // Only the splitter's first pin is examined, because nextFilter is
-                                // cleared after one pin. That pin's connected peer sets the video
-                                // or audio fields, depending on the media types it offers.
+                                // The splitter's pins are examined until both a video and an audio
+                                // peer are found. A pin's connected peer sets the video or audio
+                                // fields, depending on the media types the pin offers; the fields
+                                // keep the peer's filter reference.
                                 if (nextFilter)
                                 {
                                     var mediaTypes = GraphUtil.GetMediaTypes(pin);
@@ -194,13 +197,20 @@ namespace Brarovo.VideoUtils.Player
                                             audioFilter = info1.filter;
                                             audioFilterPinName = info1.name;
                                         }
-                                        DsUtils.FreePinInfo(info1);
+                                        if (!isVideo && !isAudio)
+                                        {
+                                            DsUtils.FreePinInfo(info1);
+                                        }
                                     }
-                                    nextFilter = false;
+                                    nextFilter = videoFilterPinName == null || audioFilterPinName == null;
                                 }
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(pin);
                             }
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(enumPins);
+                        }
+                        else
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(filter);
                         }
                     }
                 }

@@ -324,9 +324,11 @@ namespace Brarovo.VideoUtils.Player
                     {
                         pGraph.RemoveFilter(axisMP4Decoder);
                         ReleaseComObject(ref axisMP4Decoder);
+                        return false;
                     }
 
-                    return false;
+                    LOG.Info("Create axisMjpegDecoder");
+                    return true;
                 }
                 // The output pin is read only after ffdshow has connected. Its pins are not looked
                 // up by name, unlike the DMO pins "in0" and "out0".
@@ -417,6 +419,8 @@ namespace Brarovo.VideoUtils.Player
                 {
                     DsError.ThrowExceptionForHR(enumFilters.Next(iMax, iFilters, iFetched));
                     IBaseFilter filter = iFilters[0];
+                    if (filter == null)
+                        break;
                     if (filter is IFileSourceFilter)
                     {
                         iOldFilter = filter;
@@ -456,6 +460,7 @@ namespace Brarovo.VideoUtils.Player
                                                                // Disconnect the filter from the other pin
                                 pGraph.Disconnect(other);
                             }
+                            DsUtils.FreePinInfo(pinInfo);
 
                             pGraph.Disconnect(pin);
                             Marshal.ReleaseComObject(pin);
@@ -473,6 +478,8 @@ namespace Brarovo.VideoUtils.Player
                 }
 
                 Marshal.ReleaseComObject(enumFilters);
+                if (iOldFilter == null)
+                    return false;
 
                 iOldFilter.Stop();
 
@@ -508,8 +515,11 @@ namespace Brarovo.VideoUtils.Player
                     if (source == null)
                         source = GetAviInputVideoPin(iNewFilter);
                     DsError.ThrowExceptionForHR(pGraph.ConnectDirect(source, pin.Value, null));
+                    Marshal.ReleaseComObject(pin.Value);
                 }
-                return true;
+                // A source none of whose pins was connected, such as a reader a failed shortcut
+                // left behind, leaves nothing to play.
+                return pins.Count > 0;
             }
             catch (Exception ex)
             {
@@ -529,6 +539,7 @@ namespace Brarovo.VideoUtils.Player
         /// </summary>
         private bool ChangeAsfFilter(IGraphBuilder pGraph, string srcFile, Func<int> f)
         {
+            try
             {
                 DsError.ThrowExceptionForHR(pGraph.Disconnect(pinSrcOutVideo));
                 DsError.ThrowExceptionForHR(pGraph.Disconnect(pinVideoDecoderIn));
@@ -598,6 +609,11 @@ namespace Brarovo.VideoUtils.Player
 
                 return true;
             }
+            catch (Exception ex)
+            {
+                LOG.Error("Fail ChangeAsfFilter", ex);
+                return false;
+            }
         }
 
         /// <summary>
@@ -657,7 +673,8 @@ namespace Brarovo.VideoUtils.Player
                         ReleaseComObject(ref defaultDirectSoundDevice);
                         Marshal.ReleaseComObject(pinAudioDecoderIn);
                         pinAudioDecoderIn = null;
-                        Marshal.ReleaseComObject(pinSrcOutAudio);
+                        if (pinSrcOutAudio != null)
+                            Marshal.ReleaseComObject(pinSrcOutAudio);
                         pinSrcOutAudio = null;
                     }
                 }
