@@ -327,7 +327,6 @@ namespace Brarovo.VideoUtils.Player
                         return false;
                     }
 
-                    LOG.Info("Create axisMjpegDecoder");
                     return true;
                 }
                 // The output pin is read only after ffdshow has connected. Its pins are not looked
