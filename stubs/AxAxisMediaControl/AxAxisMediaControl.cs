@@ -14,6 +14,8 @@ namespace AxAXISMEDIACONTROLLib
     {
         /// <summary>Status bit set while media is playing.</summary>
         public const int StatusPlaying = 0x02;
+        /// <summary>Status bit set, with StatusPlaying, while playing media is paused.</summary>
+        public const int StatusPaused = 0x04;
 
         private readonly VlcPlayer player = new VlcPlayer();
         private string media;
@@ -27,14 +29,14 @@ namespace AxAXISMEDIACONTROLLib
             player.Playing += (s, e) => Post(() =>
             {
                 player.Mute = mute;
-                SetStatus(status | StatusPlaying);
+                SetStatus((status | StatusPlaying) & ~StatusPaused);
             });
-            player.Paused += (s, e) => Post(() => SetStatus(status & ~StatusPlaying));
-            player.Stopped += (s, e) => Post(() => SetStatus(status & ~StatusPlaying));
-            player.EndReached += (s, e) => Post(() => SetStatus(status & ~StatusPlaying));
+            player.Paused += (s, e) => Post(() => SetStatus(status | StatusPaused));
+            player.Stopped += (s, e) => Post(() => SetStatus(status & ~(StatusPlaying | StatusPaused)));
+            player.EndReached += (s, e) => Post(() => SetStatus(status & ~(StatusPlaying | StatusPaused)));
             player.Error += (s, e) => Post(() =>
             {
-                SetStatus(status & ~StatusPlaying);
+                SetStatus(status & ~(StatusPlaying | StatusPaused));
                 var handler = OnError;
                 if (handler != null)
                 {
@@ -120,12 +122,23 @@ namespace AxAXISMEDIACONTROLLib
             get { return status; }
         }
 
+        /// <summary>Starts the media, or resumes it where it was paused.</summary>
         public void Play()
         {
-            if (!player.IsPlaying)
+            if (player.State == VlcPlayer.StatePaused)
+            {
+                player.SetPause(false);
+            }
+            else if (!player.IsPlaying)
             {
                 Restart();
             }
+        }
+
+        /// <summary>Pauses playing media where it is; Play resumes it.</summary>
+        public void Pause()
+        {
+            player.SetPause(true);
         }
 
         public void Stop()

@@ -218,5 +218,30 @@ namespace VideoUtils.Tests
             var graph = (IGraphBuilder)new FilterGraph();
             Assert.False(new AxisFilterHelper().BuildGraph(graph, Avi("clip.avi", 1)));
         }
+
+        /// <summary>
+        /// A file whose graph cannot take another source: Stop or a seek with a new name leaves that file to OpenFile.
+        /// </summary>
+        [Fact]
+        public void NameThatCannotBeSwappedInIsLeftToOpenFile()
+        {
+            var player = new VideoPlayerDS();
+            player.SetWindowsControl(control);
+            var first = Ffmpeg("first.mp4", "-f lavfi -i testsrc=duration=2:size=320x240:rate=25 -c:v mpeg4");
+            var second = Avi("second.avi", 3);
+            Assert.True(player.OpenFile(first));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() > 0.3, 5000));
+            player.Stop(second);
+            Assert.True(player.OpenFile(second));
+            Assert.InRange(player.GetDurationSec(), 2.9, 3.1);
+
+            player.CloseFile();
+            Assert.True(player.OpenFile(first));
+            Assert.True(player.SetCurrentPositionSec(0, 1, second));
+            Assert.True(player.OpenFile(second));
+            Assert.InRange(player.GetDurationSec(), 2.9, 3.1);
+            player.CloseFile();
+        }
     }
 }

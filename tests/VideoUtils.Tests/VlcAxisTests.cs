@@ -311,5 +311,43 @@ namespace VideoUtils.Tests
             Assert.True(events[0].FatalError);
             Assert.Equal(1, ends);
         }
+
+        [Fact]
+        public void AxisPlayerPausesWhereItIsAndResumes()
+        {
+            var player = new VideoPlayerAxis();
+            var ends = 0;
+            player.EndClip += (s, e) => ends++;
+            player.SetWindowsControl(form);
+            Assert.True(player.OpenFile(clip));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() >= 1, 5000));
+            player.Pause();
+            TestUi.WaitFor(() => false, 300);
+            var paused = player.GetCurrentPositionSec();
+            Assert.InRange(paused, 1, 2.5);
+            TestUi.WaitFor(() => false, 500);
+            Assert.Equal(paused, player.GetCurrentPositionSec());
+            Assert.Equal(0, ends);
+
+            player.Play();
+            TestUi.WaitFor(() => false, 300);
+            Assert.InRange(player.GetCurrentPositionSec(), paused, 3);
+            Assert.True(TestUi.WaitFor(() => ends > 0, 5000));
+        }
+
+        [Fact]
+        public void VlcViewRemovedFromItsHostIsDisposed()
+        {
+            var player = new VideoPlayerVlc();
+            player.SetWindowsControl(form);
+            Assert.True(player.OpenFile(clip));
+            player.Play();
+            Assert.True(TestUi.WaitFor(() => player.GetCurrentPositionSec() >= 1, 5000));
+            var view = player.GetControl();
+            player.RemoveWindowsControl(form);
+            Assert.True(view.IsDisposed);
+            Assert.Empty(form.Controls);
+        }
     }
 }

@@ -76,6 +76,8 @@ namespace Brarovo.VideoUtils
             if (tmp != null )
             {
                 control.Controls.Remove(tmp);
+                // Disposing the wrapper disposes the player in it.
+                tmp.Dispose();
                 tmp = null;
             }
         }
@@ -121,7 +123,7 @@ namespace Brarovo.VideoUtils
         }
         public void Pause()
         {
-            axControl.Stop();
+            axControl.Pause();
         }
 
         public long GetDuration()

@@ -115,6 +115,13 @@ namespace Brarovo.VideoUtils
         public void RemoveWindowsControl(Control control)
         {
             OnFreeMedia();
+            control.Resize -= WndResize;
+            control.Move -= WndMove;
+            control.Disposed -= WndDisposed;
+            if (control is IVideoPlayerControl)
+            {
+                ((IVideoPlayerControl) control).MsgEvent -= VideoPlayerDsMsgEvent;
+            }
         }
 
         /// <summary>
@@ -170,6 +177,7 @@ namespace Brarovo.VideoUtils
                 {
                     SetCurrentPosition(0);
                     filename = newFileName;
+                    InitSnapshotSource();
                     return true;
                 }
                 CloseFile();
@@ -243,11 +251,14 @@ namespace Brarovo.VideoUtils
                 currentState = PlayState.Stopped;
 
                 //Перемотка в начало в момент остановки
+                // The name is taken only once the graph holds the new file; after a failed swap
+                // OpenFile of that name still loads it.
                 if (!string.IsNullOrEmpty(newFileName) && (filename != newFileName))
                 {
-                    filename = newFileName;
                     if (helper.ChangeSourceFilter(graphBuilder, newFileName))
                     {
+                        filename = newFileName;
+                        InitSnapshotSource();
                         SetCurrentPosition(0);
                         mediaControl.Pause();
                         return;
@@ -371,8 +382,9 @@ namespace Brarovo.VideoUtils
 
         /// <summary>
         /// Clearing filename makes the seek below treat newFileName as a change, so the source
-        /// filter is swapped even for the same name. The graph ends paused at the old position in
-        /// seconds and runs only when play is set; currentState is left unchanged.
+        /// filter is swapped even for the same name; a failed swap puts the name back. The graph
+        /// ends paused at the old position in seconds and runs only when play is set;
+        /// currentState is left unchanged.
         /// </summary>
         public void Reload(Func<int> func, string newFileName, bool play)
         {
@@ -381,8 +393,13 @@ namespace Brarovo.VideoUtils
                 newFileName = filename;
             }
             var pos = GetCurrentPositionSec();
+            var current = filename;
             filename = null;
             SetCurrentPositionSec(pos, newFileName, func);
+            if (filename == null)
+            {
+                filename = current;
+            }
             if (play)
             {
                 var hr = mediaControl.Run();
@@ -401,7 +418,7 @@ namespace Brarovo.VideoUtils
         /// <summary>
         /// When newFileName differs, the graph is stopped, the source filter swapped with f passed
         /// to the helper, and the graph left paused on the frame at pos, in seconds. If the swap
-        /// fails, the seek is applied to the graph as it stands.
+        /// fails, the seek is applied to the graph as it stands and filename keeps its file.
         /// </summary>
         private bool SetCurrentPositionSec(double pos, string newFileName, Func<int> f)
         {
@@ -413,9 +430,10 @@ namespace Brarovo.VideoUtils
             if (!string.IsNullOrEmpty(newFileName) && (filename != newFileName))
             {
                 mediaControl.Stop();
-                filename = newFileName;
                 if (helper.ChangeSourceFilter(graphBuilder, newFileName, f))
                 {
+                    filename = newFileName;
+                    InitSnapshotSource();
                     mediaControl.Stop();
                     var ret = mediaPosition.put_CurrentPosition(pos) == 0;
                     mediaControl.Pause();
@@ -453,6 +471,25 @@ namespace Brarovo.VideoUtils
         public Bitmap CreateSnapshort(double position)
         {            
             return GetSnapshot(mediaDet, videoWidth, videoHeight, position);
+        }
+
+        /// <summary>
+        /// After a source swap snapshots follow the new file: its native size is read again and it
+        /// gets a MediaDet of its own, since one MediaDet serves one file only.
+        /// </summary>
+        private void InitSnapshotSource()
+        {
+            if (isAudioOnly)
+            {
+                return;
+            }
+            DsError.ThrowExceptionForHR(InitVideoWindow(1, 1));
+            if (mediaDet != null)
+            {
+                Marshal.ReleaseComObject(mediaDet);
+            }
+            mediaDet = (IMediaDet)new MediaDet();
+            mediaDet.put_Filename(filename);
         }
 
         /// <summary>

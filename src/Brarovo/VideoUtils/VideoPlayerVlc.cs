@@ -9,7 +9,8 @@ namespace Brarovo.VideoUtils
 {
     /// <summary>
     /// Hosts the VLC ActiveX control for clip playback and live camera views. Every member checks
-    /// vlc for null because setup failure leaves it null rather than throwing.
+    /// vlc for null because setup failure leaves it null rather than throwing, and so does
+    /// RemoveWindowsControl.
     /// </summary>
     public class VideoPlayerVlc : IVideoPlayer, ICameraViewControl
     {
@@ -127,7 +128,10 @@ namespace Brarovo.VideoUtils
             if (ctl != null)
             {
                 control.Controls.Remove(ctl);
+                // Disposing the container disposes the plugin in it, and with it its player.
+                ctl.Dispose();
                 ctl = null;
+                vlc = null;
             }
         }
 
