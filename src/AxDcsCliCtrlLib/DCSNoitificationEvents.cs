@@ -2,7 +2,7 @@ namespace AxDcsCliCtrlLib
 {
     /// <summary>
     /// Event payloads of the control's notification events, one per handler delegate in this
-    /// folder. Like the stream-control payloads in AxHost.cs, each carries the control's value
+    /// folder. Like the stream-control payloads in AxDCSStrmControl.cs, each carries the control's value
     /// unchanged; only the camera name is text.
     /// </summary>
     public class _IDCSNoitificationEvents_OnNotifyCameraNameEvent

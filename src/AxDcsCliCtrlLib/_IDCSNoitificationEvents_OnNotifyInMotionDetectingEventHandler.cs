@@ -1,7 +1,7 @@
 namespace AxDcsCliCtrlLib
 {
     /// <summary>
-    /// Handler signature for OnNotifyInMotionDetecting; the name differs from its file name.
+    /// Handler signature for OnNotifyInMotionDetecting.
     /// </summary>
     public delegate void _IDCSNoitificationEvents_OnNotifyInMotionDetectingEventHandler(object sender, _IDCSNoitificationEvents_OnNotifyInMotionDetectingEvent e);
 }
