@@ -87,7 +87,7 @@ namespace Brarovo.VideoUtils.Player
                 {
                     // Falls back to ffdshow audio, whose input is the pin the source now feeds. If
                     // that also fails, audio is dropped by setting srcOutAudio to null.
-                    if (!TryAxisAccAudio())
+                    if (!TryAxisAacAudio())
                     {
                         if (TryBuildFfdshowAudioDecoder(srcOutAudio))
                         {
@@ -176,13 +176,13 @@ namespace Brarovo.VideoUtils.Player
         /// <param name="baseFilter"> Фильтр которий пытаемся создать </param>
         /// <param name="filterName"> Имя фильтра (просто чтобы записать в лог)</param>
         /// <param name="outPin"> Пин для сединения</param>
-        /// <param name="locVideoDecoderIn"> Входной пин</param>
-        /// <param name="locVideoDecoderOut"> Выходной пин</param>
+        /// <param name="decoderIn"> Входной пин</param>
+        /// <param name="decoderOut"> Выходной пин</param>
         private bool TryFilter(IBaseFilter baseFilter,string filterName, IPin outPin,
-            out IPin locVideoDecoderIn, out IPin locVideoDecoderOut)
+            out IPin decoderIn, out IPin decoderOut)
         {
-            locVideoDecoderIn = null;
-            locVideoDecoderOut = null;
+            decoderIn = null;
+            decoderOut = null;
             int hr = graphBuilder.AddFilter(baseFilter, filterName);
             if ( hr < 0 ) // если ошибка быстрее меняем фильтр на фильтр по умолчанию
             {
@@ -190,10 +190,10 @@ namespace Brarovo.VideoUtils.Player
                 ReleaseComObject(ref baseFilter);
                 return false;
             }
-            locVideoDecoderIn = DsFindPin.ByName(baseFilter, "in0");
-            locVideoDecoderOut = DsFindPin.ByName(baseFilter, "out0");
+            decoderIn = DsFindPin.ByName(baseFilter, "in0");
+            decoderOut = DsFindPin.ByName(baseFilter, "out0");
 
-            hr = graphBuilder.ConnectDirect(outPin, locVideoDecoderIn, null);
+            hr = graphBuilder.ConnectDirect(outPin, decoderIn, null);
 
             if (hr < 0)
             {
@@ -239,7 +239,7 @@ namespace Brarovo.VideoUtils.Player
         /// <summary>
         ///Попытается создать фильтр для Axis ACC Audio потока
         /// </summary>
-        private bool TryAxisAccAudio()
+        private bool TryAxisAacAudio()
         {
             axisAacDecoder = GraphBuilderHelper.CreateFilter(AxisAacDmo);
             return TryFilter(axisAacDecoder, "Axis AAC Decoder", srcOutAudio, out audioDecoderIn, out audioDecoderOut);

@@ -162,11 +162,11 @@ namespace Brarovo.VideoUtils.Player
                             var fetches1 = 1; var index1 = IntPtr.Zero;
                             IEnumPins enumPins;
                             DsError.ThrowExceptionForHR(filter.EnumPins(out enumPins));
-                            var filterItem1 = new IPin[fetches1];
+                            var pinItem = new IPin[fetches1];
                             while (true)
                             {
-                                DsError.ThrowExceptionForHR(enumPins.Next(fetches1, filterItem1, index1));
-                                var pin = filterItem1[0];
+                                DsError.ThrowExceptionForHR(enumPins.Next(fetches1, pinItem, index1));
+                                var pin = pinItem[0];
                                 if (pin == null)
                                 {
                                     break;
@@ -185,21 +185,21 @@ namespace Brarovo.VideoUtils.Player
                                     pin.ConnectedTo(out otherPin);
                                     if (otherPin != null)
                                     {
-                                        PinInfo info1;
-                                        otherPin.QueryPinInfo(out info1);
+                                        PinInfo pinInfo;
+                                        otherPin.QueryPinInfo(out pinInfo);
                                         if (isVideo)
                                         {
-                                            videoFilter = info1.filter;
-                                            videoFilterPinName = info1.name;
+                                            videoFilter = pinInfo.filter;
+                                            videoFilterPinName = pinInfo.name;
                                         }
                                         if (isAudio)
                                         {
-                                            audioFilter = info1.filter;
-                                            audioFilterPinName = info1.name;
+                                            audioFilter = pinInfo.filter;
+                                            audioFilterPinName = pinInfo.name;
                                         }
                                         if (!isVideo && !isAudio)
                                         {
-                                            DsUtils.FreePinInfo(info1);
+                                            DsUtils.FreePinInfo(pinInfo);
                                         }
                                     }
                                     nextFilter = videoFilterPinName == null || audioFilterPinName == null;
@@ -235,7 +235,7 @@ namespace Brarovo.VideoUtils.Player
         /// <returns>Выходной пин или null</returns>
         public static IPin GetAviInputVideoPin(IBaseFilter filter)
         {
-            var pin = GetAviInputVideoPin1(filter, true);
+            var pin = GetAviInputPinByName(filter, true);
             if (pin != null)
                 return pin;
             // Для AVI графов надежнее выбирать первый значащий пин
@@ -247,7 +247,7 @@ namespace Brarovo.VideoUtils.Player
         /// </summary>
         public static IPin GetAviInputAudioPin(IBaseFilter filter)
         {
-            var pin = GetAviInputVideoPin1(filter, false);
+            var pin = GetAviInputPinByName(filter, false);
             if (pin != null)
                 return pin;
             // Для AVI графов надежнее выбирать первый значащий пин
@@ -259,7 +259,7 @@ namespace Brarovo.VideoUtils.Player
         /// </summary>
         /// <param name="filter">фильтр</param>
         /// <returns>Выходной пин или null</returns>
-        private static IPin GetAviInputVideoPin1(IBaseFilter filter, bool video)
+        private static IPin GetAviInputPinByName(IBaseFilter filter, bool video)
         {
             IPin rez = null;
             if (filter == null)
@@ -270,7 +270,7 @@ namespace Brarovo.VideoUtils.Player
             DsError.ThrowExceptionForHR(filter.EnumPins(out pPinEnum));
             try
             {
-                while (pPinEnum.Next(1, pPins, IntPtr.Zero) == 0)
+                while (pPinEnum.Next(1, pPins, IntPtr.Zero) == DsHResult.S_Ok)
                 {
                     DsError.ThrowExceptionForHR(pPins[0].QueryPinInfo(out pinInfo));
                     // In video mode the audio check below is never reached.

@@ -41,9 +41,9 @@ namespace Brarovo.VideoUtils.Player
 
         private IFileSourceFilter sourceFilter;
 
-        private IPin pinAxisAccIn;
+        private IPin pinAxisAacIn;
 
-        private IPin pinAxisAccOut;
+        private IPin pinAxisAacOut;
 
         private IPin pinSoundIn;
 
@@ -51,7 +51,7 @@ namespace Brarovo.VideoUtils.Player
 
         private static readonly string axisMjpegDmo = @"@device:dmo:{29020FE0-3833-4BE2-A7F0-42841D4B45F0}{4A69B442-28BE-4991-969C-B500ADF5D8A8}";
 
-        private static readonly Guid CLSID_AviSource = new Guid("083863F1-70DE-11D0-BD40-00A0C911CE86");
+        private static readonly Guid CLSID_LegacyAmFilterCategory = new Guid("083863F1-70DE-11D0-BD40-00A0C911CE86");
 
         /// <summary>
         /// Construct the graph that renders the given file
@@ -356,7 +356,7 @@ namespace Brarovo.VideoUtils.Player
             hr = pGraph.ConnectDirect(pinSrcOutVideo, pinVideoDecoderIn, null);
             if (hr < 0)
             {
-                String str = DsError.GetErrorText(hr);
+                DsError.GetErrorText(hr);
                 pGraph.RemoveFilter(ffdshowDecoder);
                 ReleaseComObject(ref ffdshowDecoder);
                 return false;
@@ -367,7 +367,7 @@ namespace Brarovo.VideoUtils.Player
             return true;
         }
 
-        private void CreateAxisAccAudio(IGraphBuilder pGraph)
+        private void CreateAxisAacAudio(IGraphBuilder pGraph)
         {
             defaultDirectSoundDevice = (IBaseFilter)new DSoundRender();
             DsError.ThrowExceptionForHR(pGraph.AddFilter(defaultDirectSoundDevice, "Default DirectSound Device"));
@@ -545,7 +545,7 @@ namespace Brarovo.VideoUtils.Player
                 if (pinSrcOutAudio != null)
                 {
                     DsError.ThrowExceptionForHR(pGraph.Disconnect(pinSrcOutAudio));
-                    DsError.ThrowExceptionForHR(pGraph.Disconnect(pinAxisAccIn));
+                    DsError.ThrowExceptionForHR(pGraph.Disconnect(pinAxisAacIn));
                 }
                 pGraph.RemoveFilter(asfReader);
 
@@ -575,19 +575,19 @@ namespace Brarovo.VideoUtils.Player
                 if (pinSrcOutAudio != null)
                 {
                     // The first ASF file that carries audio builds the AAC decoder and sound
-                    // renderer chain. Later files with audio reuse the chain through pinAxisAccIn.
+                    // renderer chain. Later files with audio reuse the chain through pinAxisAacIn.
                     if (defaultDirectSoundDevice == null)
                     {
-                        CreateAxisAccAudio(pGraph);
-                        pinAxisAccIn = DsFindPin.ByName(axisAACDecoder, "in0");
-                        DsError.ThrowExceptionForHR(pGraph.ConnectDirect(pinSrcOutAudio, pinAxisAccIn, null));
+                        CreateAxisAacAudio(pGraph);
+                        pinAxisAacIn = DsFindPin.ByName(axisAACDecoder, "in0");
+                        DsError.ThrowExceptionForHR(pGraph.ConnectDirect(pinSrcOutAudio, pinAxisAacIn, null));
                         pinSoundIn = DsFindPin.ByDirection(defaultDirectSoundDevice, PinDirection.Input, 0);
-                        pinAxisAccOut = DsFindPin.ByName(axisAACDecoder, "out0");
-                        DsError.ThrowExceptionForHR(pGraph.Connect(pinAxisAccOut, pinSoundIn));
+                        pinAxisAacOut = DsFindPin.ByName(axisAACDecoder, "out0");
+                        DsError.ThrowExceptionForHR(pGraph.Connect(pinAxisAacOut, pinSoundIn));
                     }
                     else
                     {
-                        DsError.ThrowExceptionForHR(pGraph.Connect(pinSrcOutAudio, pinAxisAccIn));
+                        DsError.ThrowExceptionForHR(pGraph.Connect(pinSrcOutAudio, pinAxisAacIn));
                     }
                 }
                 else if (defaultDirectSoundDevice != null)
@@ -653,7 +653,7 @@ namespace Brarovo.VideoUtils.Player
                 hr = (aviFileSource as IFileSourceFilter).Load(srcFile, null);
                 DsError.ThrowExceptionForHR(hr);
 
-                pinSrcOutVideo = GetAviInputVideoPin(aviFileSource); ;
+                pinSrcOutVideo = GetAviInputVideoPin(aviFileSource);
                 hr = pGraph.ConnectDirect(pinSrcOutVideo, pinVideoDecoderIn, null);
                 DsError.GetErrorText(hr);
                 DsError.ThrowExceptionForHR(hr);
@@ -692,7 +692,7 @@ namespace Brarovo.VideoUtils.Player
         /// </summary>
         private IPin GetAviInputVideoPin(IBaseFilter filter)
         {
-            IPin filePin = GetAviInputVideoPin1(filter, true);
+            IPin filePin = GetAviInputPinByName(filter, true);
             if (filePin != null)
                 return filePin;
             return DsFindPin.ByDirection(filter, PinDirection.Output, 0);
@@ -704,7 +704,7 @@ namespace Brarovo.VideoUtils.Player
         /// </summary>
         private IPin GetAviInputAudioPin(IBaseFilter filter)
         {
-            IPin filePin = GetAviInputVideoPin1(filter, false);
+            IPin filePin = GetAviInputPinByName(filter, false);
             if (filePin != null)
                 return filePin;
             return DsFindPin.ByDirection(filter, PinDirection.Output, 1);
@@ -715,7 +715,7 @@ namespace Brarovo.VideoUtils.Player
         /// the resources. The matching pin is returned with its reference held, so the caller owns
         /// it. Every other pin is released.
         /// </summary>
-        private IPin GetAviInputVideoPin1(IBaseFilter filter, bool video)
+        private IPin GetAviInputPinByName(IBaseFilter filter, bool video)
         {
             if (filter == null)
             {
@@ -728,7 +728,7 @@ namespace Brarovo.VideoUtils.Player
             IPin inputPin = null;
             try
             {
-                while (enumPins.Next(1, pins, System.IntPtr.Zero) == 0)
+                while (enumPins.Next(1, pins, System.IntPtr.Zero) == DsHResult.S_Ok)
                 {
                     DsError.ThrowExceptionForHR(pins[0].QueryPinInfo(out pinInfo));
                     if (video == true)

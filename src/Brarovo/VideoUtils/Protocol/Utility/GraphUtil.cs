@@ -27,7 +27,7 @@ namespace Brarovo.VideoUtils.Protocol.Utility
             IEnumMediaTypes enumMediaTypes;
             DsError.ThrowExceptionForHR(pin.EnumMediaTypes(out enumMediaTypes));
             var types = new AMMediaType[1];
-            while (enumMediaTypes.Next(1, types, IntPtr.Zero) == 0)
+            while (enumMediaTypes.Next(1, types, IntPtr.Zero) == DsHResult.S_Ok)
             {
                 result.Add(types[0]);
             }
