@@ -55,7 +55,7 @@ namespace Brarovo.VideoUtils
 
       dcscontrol1.AllowDblClickFullScreen = 0;
       Log.Info("config.StreamType=" + config.StreamType);
-      if (config.StreamType == 1)
+      if (config.StreamType == VideoStreamType.MJpeg)
       {
         Log.Info("Create mjpg stream");
         dcscontrol1.SetStreamType(1);
@@ -146,7 +146,7 @@ namespace Brarovo.VideoUtils
         Log.InfoFormat("Status2: {0}, {1}", dcscontrol1.IsOnLiveStreamIn(0), dcscontrol1.IsOnLiveStreamIn(1));
         dcscontrol1.StoringPath = path; //same caps
 
-        dcscontrol1.RecordStreamIn(config.WriteAudio ? 0 : 1);
+        dcscontrol1.RecordStreamIn(config.WriteAudio ? WriteVideoAudio : WriteVideo);
         dcscontrol1.EnableAmplify(1);
         dcscontrol1.AmplifyAduio(0.01);
 
@@ -328,23 +328,23 @@ namespace Brarovo.VideoUtils
       return dcscontrol1.GetCurFPS();
     }
 
-    public bool CreateView(Control parent1, IPCameraSettings newConfig)
+    public bool CreateView(Control parent, IPCameraSettings newConfig)
     {
       config = newConfig;
       if (dcscontrol1 == null)
       {
-        CreateAx(parent1);
-      } else if (parent1 != null && tmp == null)
+        CreateAx(parent);
+      } else if (parent != null && tmp == null)
       {
         // контрол, созданный в Init на скрытой форме, переносим в родителя
-        tmp = new Control { Location = parent1.Location, Size = parent1.Size, Name = "tmp", Dock = DockStyle.Fill };
-        parent1.Controls.Add(tmp);
+        tmp = new Control { Location = parent.Location, Size = parent.Size, Name = "tmp", Dock = DockStyle.Fill };
+        parent.Controls.Add(tmp);
         tmp.Controls.Add(dcscontrol1);
       }
 
       Init(config);
 
-      if (parent1 != null)
+      if (parent != null)
       {
         InitContextMenu();
       }
@@ -389,8 +389,7 @@ namespace Brarovo.VideoUtils
         dcscontrol1.Size = nSize;
         dcscontrol1.MinimumSize = nSize;
         dcscontrol1.MaximumSize = nSize;
-        var loc = new Point((newSize.Width - w) / 2, 8);
-        dcscontrol1.Location = loc;
+        dcscontrol1.Location = new Point((newSize.Width - w) / 2, 8);
       } else
       {
         //ширину оставляем, высоту вычисляем
@@ -399,8 +398,7 @@ namespace Brarovo.VideoUtils
         dcscontrol1.Size = nSize;
         dcscontrol1.MinimumSize = nSize;
         dcscontrol1.MaximumSize = nSize;
-        var loc = new Point(0, (newSize.Height - h) / 2 + 8);
-        dcscontrol1.Location = loc;
+        dcscontrol1.Location = new Point(0, (newSize.Height - h) / 2 + 8);
       }
     }
 
@@ -556,10 +554,10 @@ namespace Brarovo.VideoUtils
             Log.InfoFormat("dirToDelete != lastSavedPath: {0}, {1}", dirToDelete, lastSavedPath);
 
             //на 3 уровня вверх
-            string cureDir = dirToDelete;
+            string currentDir = dirToDelete;
             for (int i = 0; i < 3; i++)
             {
-              var tmpDir = Path.GetDirectoryName(cureDir);
+              var tmpDir = Path.GetDirectoryName(currentDir);
               if (string.IsNullOrEmpty(tmpDir))
               {
                 break;
@@ -567,11 +565,11 @@ namespace Brarovo.VideoUtils
 
               if (tmpDir == lastSavedPath)
               {
-                dirToDelete = cureDir;
+                dirToDelete = currentDir;
                 break;
               }
 
-              cureDir = tmpDir;
+              currentDir = tmpDir;
             }
           }
 

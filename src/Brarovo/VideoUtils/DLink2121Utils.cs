@@ -42,8 +42,7 @@ namespace Brarovo.VideoUtils
 
       }
 
-      var setTime = now;
-      setTime = rebootTime.HasValue ? setTime.Add(rebootTime.Value) : setTime.AddSeconds(10); //Плюс 10 секунд для того, что бы рестарт точно прошел
+      var setTime = rebootTime.HasValue ? now.Add(rebootTime.Value) : now.AddSeconds(10); //Плюс 10 секунд для того, что бы рестарт точно прошел
 
       var request = string.Format(
         "http://{0}/config/datetime.cgi?method=2&timezone={1}&date={2}&time={3}&dstenable=no&dstauto=no&offset={4}",

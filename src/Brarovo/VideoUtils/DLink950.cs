@@ -39,7 +39,7 @@ namespace Brarovo.VideoUtils
         private Control parent;
         private bool zoomin;
         private Control tmp;
-        private string rndCooking = "121221112344123";
+        private string rndCookie = "121221112344123";
         private EventWaitHandle initWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 
         #region ICameraViewControl
@@ -65,7 +65,7 @@ namespace Brarovo.VideoUtils
 
                 // The client cookie is 15 random decimal digits, each a byte taken modulo 9, so
                 // only the digits 0 to 8 appear; a byte of 200 gives 200 % 9 = 2.
-                var cookingbuffer = new System.Text.StringBuilder(15);
+                var cookieBuffer = new System.Text.StringBuilder(15);
                 var rndBytes = new byte[15];
                 using (var rnd = RandomNumberGenerator.Create())
                 {
@@ -73,11 +73,11 @@ namespace Brarovo.VideoUtils
                 }
                 for (int i = 0; i < 15; i++)
                 {
-                    cookingbuffer.Append(rndBytes[i] % 9);
+                    cookieBuffer.Append(rndBytes[i] % 9);
                 }
-                // This must run before Init, which sends rndCooking both as the client cookie and
+                // This must run before Init, which sends rndCookie both as the client cookie and
                 // in the login post.
-                rndCooking = cookingbuffer.ToString();
+                rndCookie = cookieBuffer.ToString();
 
                 ax = new AxWisViewer();
                 ((System.ComponentModel.ISupportInitialize)(ax)).BeginInit();
@@ -253,8 +253,8 @@ namespace Brarovo.VideoUtils
         /// </summary>
         public void SetSize(Size newSize)
         {
-            ax.Width = 640;
-            ax.Height = 480;
+            ax.Width = PLAYWIDTH;
+            ax.Height = PLAYHEIGHT;
 
             int plusX = newSize.Width - ax.Size.Width;
             int plusY = newSize.Height - ax.Size.Height;
@@ -307,7 +307,7 @@ namespace Brarovo.VideoUtils
             ax.SetStreamPortNumber("5001");
 
             // set dummy header information.
-            ax.SetClientCookie(rndCooking);
+            ax.SetClientCookie(rndCookie);
             ax.SetFirmwareVer("1.69.0407.2006");
             ax.SetModelID("1200");
 
@@ -483,8 +483,8 @@ namespace Brarovo.VideoUtils
         private void SendPostAndCookies()
         {
             List<Cookie> cookies = new List<Cookie>();
-            cookies.Add(new Cookie("AGID", rndCooking, "/goform/formLogin", config.CameraIP));
-            string postData = "f_LOGIN=" + ax.encode() + ";f_CookieValue=" + rndCooking;
+            cookies.Add(new Cookie("AGID", rndCookie, "/goform/formLogin", config.CameraIP));
+            string postData = "f_LOGIN=" + ax.encode() + ";f_CookieValue=" + rndCookie;
             IPCameraUtils.SendPost("http://" + config.CameraIP, postData, config.Login, config.Password, cookies, false);
         }
         #endregion
