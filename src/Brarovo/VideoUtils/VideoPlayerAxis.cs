@@ -24,9 +24,9 @@ namespace Brarovo.VideoUtils
                 {
                     axControl = new AxAxisMediaControl();
                     ((System.ComponentModel.ISupportInitialize)(this.axControl)).BeginInit();
-                    this.axControl.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+                    this.axControl.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                                 | System.Windows.Forms.AnchorStyles.Left)
-                                | System.Windows.Forms.AnchorStyles.Right)));
+                                | System.Windows.Forms.AnchorStyles.Right;
                     this.axControl.Enabled = true;
                     this.axControl.Location = new System.Drawing.Point(8, 8);
                     this.axControl.Name = "axControl";

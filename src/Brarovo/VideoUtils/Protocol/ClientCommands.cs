@@ -107,12 +107,12 @@ namespace Brarovo.VideoUtils.Protocol
       }
       else if (settings is VideoDriverSettings)
       {
-        VideoDriverSettings settingsPktds = settings as VideoDriverSettings;
+        VideoDriverSettings settingsDriver = settings as VideoDriverSettings;
 
         connection.Id = id;
-        connection.DevicePath = settingsPktds.DevicePath;
+        connection.DevicePath = settingsDriver.DevicePath;
         // Port travels as text because the XML field is a string.
-        connection.Port = settingsPktds.PortNumber.ToString();
+        connection.Port = settingsDriver.PortNumber.ToString();
 
         return connection;
       }

@@ -133,10 +133,10 @@ namespace Brarovo.VideoUtils.Protocol
         /// </summary>
         public void Upgrade()
         {
-            var xmlExtraSettings = ReadOldExternalCameraUrl(XmlExtraSettingsType);
-            if (!string.IsNullOrEmpty(xmlExtraSettings))
+            var url = ReadOldExternalCameraUrl(XmlExtraSettingsType);
+            if (!string.IsNullOrEmpty(url))
             {
-                ExternalCameraUrl = xmlExtraSettings;
+                ExternalCameraUrl = url;
             }
         }
     

@@ -39,8 +39,8 @@ namespace Brarovo.VideoUtils.Protocol
 		public static string SerializeObject(object obj)
 		{
 			XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-			using (MemoryStream memorySrteam = new MemoryStream())
-			using (XmlTextWriter xmlTextWriter = new XmlTextWriter(memorySrteam, Encoding.UTF8))
+			using (MemoryStream memoryStream = new MemoryStream())
+			using (XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8))
 			{
 				xmlSerializer.Serialize(xmlTextWriter, obj);
 				return Utf8ByteArrayToString(((MemoryStream)xmlTextWriter.BaseStream).ToArray());
@@ -54,8 +54,8 @@ namespace Brarovo.VideoUtils.Protocol
 		public static byte[] SerializeObjectToBytes<T>(T obj)
 		{
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-			using (MemoryStream memorySrteam = new MemoryStream())
-			using (XmlTextWriter xmlTextWriter = new XmlTextWriter(memorySrteam, Encoding.UTF8))
+			using (MemoryStream memoryStream = new MemoryStream())
+			using (XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8))
 			{
 				xmlSerializer.Serialize(xmlTextWriter, obj);
 				return ((MemoryStream)xmlTextWriter.BaseStream).ToArray();
@@ -71,8 +71,7 @@ namespace Brarovo.VideoUtils.Protocol
 		public static string Utf8ByteArrayToString(byte[] characters)
 		{
 			UTF8Encoding encoding = new UTF8Encoding();
-			String str = encoding.GetString(characters);
-			return str;
+			return encoding.GetString(characters);
 		}
 
 		/// <summary>
@@ -105,7 +104,6 @@ namespace Brarovo.VideoUtils.Protocol
 		/// </summary>
 		public static T Deserialize<T>(Stream stream) where T : class
 		{
-			var responseText = new StringBuilder();
 			try
 			{
 				XmlSerializer xmlSerializer = GetXmlSerializer(typeof(T));
@@ -113,7 +111,7 @@ namespace Brarovo.VideoUtils.Protocol
 			}
 			catch (Exception ex)
 			{
-				Log.Error("Failed read agent responce: " + responseText, ex);
+				Log.Error("Failed read agent responce: ", ex);
 				return null;
 			}
 			finally

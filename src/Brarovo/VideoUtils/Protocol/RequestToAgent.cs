@@ -177,8 +177,7 @@ namespace Brarovo.VideoUtils.Protocol
                 try
                 {
                     var response = (HttpWebResponse)req.GetResponse();
-                    var stream = response.GetResponseStream();
-                    result = stream;
+                    result = response.GetResponseStream();
                 }
                 catch (Exception ex)
                 {

@@ -32,17 +32,17 @@ namespace Brarovo.VideoUtils.Protocol.Info
 
                 var tmpFiles = new List<string>();
 
-                foreach (var file in taskList.Tasks)
+                foreach (var task in taskList.Tasks)
                 {
                     // Task file names are combined with both the source and Temp folders. A file
                     // name that contains subfolders needs those subfolders to exist under Temp.
-                    var srcFile = Path.Combine(srcFolder, file.File);
+                    var srcFile = Path.Combine(srcFolder, task.File);
                     if (!File.Exists(srcFile))
                     {
                         return false;
                     }
 
-                    var tmpFile = Path.Combine(tmpPath, file.File);
+                    var tmpFile = Path.Combine(tmpPath, task.File);
                     // A duplicate file name in the task list throws here, because overwrite is
                     // off.
                     File.Copy(srcFile, tmpFile);
