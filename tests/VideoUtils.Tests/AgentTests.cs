@@ -19,7 +19,7 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// Agent requests, notifications and terminal info (jobs 5, 6, 7) against servers on 127.0.0.1.
+    /// Agent requests, notifications and terminal info against servers on 127.0.0.1.
     /// </summary>
     public class AgentTests
     {
@@ -64,7 +64,7 @@ namespace VideoUtils.Tests
             public void Dispose() { listener.Close(); }
         }
 
-        // Job 5: the agent's XML answer comes back as an object, off the UI thread as a worker would call it.
+        // The agent's XML answer comes back as an object, off the UI thread as a worker would call it.
         [Fact]
         public async Task ReadSyncDeserializesAgentAnswer()
         {
@@ -129,7 +129,7 @@ namespace VideoUtils.Tests
             }
         }
 
-        // Job 6: the bug report reaches the server as <bugreport> with the machine's details and the framework's file version.
+        // The bug report reaches the server as <bugreport> with the machine's details and the framework's file version.
         [Fact]
         public void SendMessageByHttpPostsBugReport()
         {
@@ -220,7 +220,7 @@ namespace VideoUtils.Tests
             }
         }
 
-        // Job 7: names, addresses and clock are filled; the disk list needs WMI, whose failure is logged and leaves Discs null.
+        // Names, addresses and clock are filled; the disk list needs WMI, whose failure is logged and leaves Discs null.
         [Fact]
         public void TerminalInfoCreateFillsMachineDetails()
         {

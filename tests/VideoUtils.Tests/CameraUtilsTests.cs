@@ -9,7 +9,7 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// Restart, clock sync, RTSP address and encoding time (jobs 10-13) against the camera stand-in.
+    /// Restart, clock sync, RTSP address and encoding time against the camera stand-in.
     /// The stand-in keeps one clock, read and set here through its Axis date.cgi whatever the model.
     /// </summary>
     public class CameraUtilsTests : IClassFixture<CameraFixture>

@@ -8,7 +8,7 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// The D-Link drivers on a machine without their ActiveX controls (jobs 18 and 19).
+    /// The D-Link drivers on a machine without their ActiveX controls.
     /// </summary>
     public class DLinkTests
     {

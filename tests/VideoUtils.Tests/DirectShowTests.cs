@@ -10,7 +10,7 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// Job 20: file playback through DirectShow (the stand-in plays through libvlc, frames from ffmpeg).
+    /// File playback through DirectShow (the stand-in plays through libvlc, frames from ffmpeg).
     /// </summary>
     public class DirectShowTests : IDisposable
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// Driver factory (job 9): the driver class for each driver name, the unknown-driver error, and
+    /// Driver factory: the driver class for each driver name, the unknown-driver error, and
     /// the view type chosen by model, driver and stream type.
     /// </summary>
     public class FactoryTests

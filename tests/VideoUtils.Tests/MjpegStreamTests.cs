@@ -15,8 +15,8 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// MJPEG stream cameras against the camera stand-in: recording through IPStreamCamera (job 14)
-    /// and the live view IPCameraStreamViewControl (job 15).
+    /// MJPEG stream cameras against the camera stand-in: recording through IPStreamCamera
+    /// and the live view IPCameraStreamViewControl.
     /// </summary>
     public class MjpegStreamTests : IClassFixture<CameraFixture>
     {

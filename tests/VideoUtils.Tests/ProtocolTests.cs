@@ -13,11 +13,11 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// Catalog, settings XML and display, agent links and update package (jobs 1, 2, 3, 4, 8).
+    /// Catalog, settings XML and display, agent links and update package.
     /// </summary>
     public class ProtocolTests
     {
-        // Job 1: models, streams and sizes as the settings screens list them.
+        // Models, streams and sizes as the settings screens list them.
         [Fact]
         public void CatalogFindsModelsStreamsAndSizes()
         {
@@ -37,7 +37,7 @@ namespace VideoUtils.Tests
             Assert.Equal("1280x720", VideoStreamSize.FindVideoSize(1280, 720).ToString());
         }
 
-        // Job 2: camera settings written and read back, with the extra settings nested as XML text.
+        // Camera settings written and read back, with the extra settings nested as XML text.
         [Fact]
         public void CameraSettingsRoundTripThroughXml()
         {
@@ -112,7 +112,7 @@ namespace VideoUtils.Tests
             Low
         }
 
-        // Job 3: settings shown with localized texts.
+        // Settings shown with localized texts.
         [Fact]
         public void SettingsDisplayUsesLocalizedTexts()
         {
@@ -136,7 +136,7 @@ namespace VideoUtils.Tests
             Assert.Equal(TestUi.Text("IPCameraExtraSettingsDescriptionAddressCameras"), url.Description);
         }
 
-        // Job 4: links to the agent.
+        // Links to the agent.
         [Fact]
         public void AgentLinksAndConnections()
         {
@@ -166,7 +166,7 @@ namespace VideoUtils.Tests
             Assert.Equal("127.0.0.1", new VideoConnectionInfo { IpCameraUrl = "127.0.0.1", IpCameraExtraSettints = "<IPCameraExtraSettings/>" }.GetUrl());
         }
 
-        // Job 8: the update package holds the listed files and the task list; a missing file leaves nothing behind.
+        // The update package holds the listed files and the task list; a missing file leaves nothing behind.
         [Fact]
         public void CreateUpdateZipsListedFilesAndTaskList()
         {

@@ -10,7 +10,7 @@ using Xunit;
 namespace VideoUtils.Tests
 {
     /// <summary>
-    /// VLC and Axis Media Control playback, and the Axis camera driver against the camera stand-in (jobs 17, 21, 22).
+    /// VLC and Axis Media Control playback, and the Axis camera driver against the camera stand-in.
     /// </summary>
     public class VlcAxisTests : IClassFixture<CameraFixture>, IDisposable
     {
