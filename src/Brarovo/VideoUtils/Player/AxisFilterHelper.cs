@@ -56,7 +56,7 @@ namespace Brarovo.VideoUtils.Player
         /// <summary>
         /// Construct the graph that renders the given file
         /// </summary>
-        private IFilterGraph BuildGraph11(IGraphBuilder graphBuilder, string sFileName)
+        private IFilterGraph BuildRenderGraph(IGraphBuilder graphBuilder, string sFileName)
         {
             int hr = 0;
             IBaseFilter pSourceFilter = null;
